@@ -51,7 +51,7 @@ public class CharacterNamer : MonoBehaviour
 
     AttributeMenu.gameObject.SetActive(true);
     AttributeMenu.GetComponent<AttributeSelectMenuControl>().Setup();
-    AttributeMenu.SetupMenu(gameObject);
+    AttributeMenu.SetupMenu(gameObject, null, false);
     gameObject.SetActive(false);
   }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PCG;
 
 /// <summary>
 /// A square block of ChunkSize by ChunkSize cells at ChunkCoord. Each cell's biome is fixed when

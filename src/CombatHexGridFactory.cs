@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine.Tilemaps;
-using PCG;
 using UnityEngine;
 
 /// <summary>

@@ -63,7 +63,7 @@ public class CombatInputControl : MonoBehaviour
             StatPanel.StatSource = characterStats;
             StatPanel.Equipment = characterGear;
             StatPanel.DrawStats();
-            StatPanel.GetComponent<MenuControl>().SetupMenu(gameObject);
+            StatPanel.GetComponent<MenuControl>().SetupMenu(gameObject, null, false);
             enabled = false;
             return;
         }

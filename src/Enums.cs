@@ -27,6 +27,7 @@ public enum InventorySlot { PackOnly, Mainhand, Offhand, Armor }
 public enum BiomeType { NullBiome, Sea, Plains, Mountains, Peaks, Forest, Swamp, Tundra, Desert };
 public enum LogLevel { Info, Combat, Movement, Action };
 public enum AspectType { Characteristic, Item, Condition }
+public enum NaturalNotes { C, D, E, F, G, A, B }
 public enum MusicControlState {
     InitialState,
     PlayingStartMenuMusic,

@@ -142,8 +142,8 @@ public class LoadMenuController : MonoBehaviour
             {
                 FileDataRecord fRecord = new FileDataRecord();
 
-                // Keeps the text after the last backslash, so "saves\hero1" gives "hero1".
-                string[] tokens = dir.Split('\\');
+                // Keeps the text after the last path separator, so "saves\hero1" gives "hero1".
+                string[] tokens = dir.Split(Path.DirectorySeparatorChar);
                 string fName = tokens[tokens.Length - 1];
 
                 fRecord.FilePath = dir;

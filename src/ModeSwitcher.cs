@@ -354,7 +354,7 @@ public class ModeSwitcher : MonoBehaviour
     }
 
     /// <summary>
-    /// Grasslands and Sea get no obstacles, Desert and Peaks get 1 to 8, and every other biome gets
+    /// Plains and Sea get no obstacles, Desert and Peaks get 1 to 8, and every other biome gets
     /// 4 to 16.
     /// </summary>
     private void _deployObstaclesToCombat(BiomeType biome)
@@ -363,7 +363,7 @@ public class ModeSwitcher : MonoBehaviour
 
         int obstacleCount = 0;
 
-        bool hasNoObstacles = biome == BiomeType.Grasslands || biome == BiomeType.Sea;
+        bool hasNoObstacles = biome == BiomeType.Plains || biome == BiomeType.Sea;
         bool hasFewObstacles = biome == BiomeType.Desert || biome == BiomeType.Peaks;
 
         if (hasNoObstacles)

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Audio;
-using Calrezo;
 
 // The Singular Comprehensive Master that operates the entire music system in game.
 // Listens to the global clock, configures the music circuits and manages volume levels.

@@ -1175,7 +1175,7 @@ public class PaperDollFactory : MonoBehaviour
     }
 
     /// <summary>
-    /// Neutral parts are eligible for both genders. An empty result is only logged, and picking
+    /// Untagged (None) parts are eligible for both genders. An empty result is only logged, and picking
     /// from it would then fail.
     /// </summary>
     private List<int> _getGenderedPartList(List<DollPart> sourceList, DollPart.Gender genderAssignment)
@@ -1186,7 +1186,7 @@ public class PaperDollFactory : MonoBehaviour
         {
             DollPart spriteSearch = sourceList[i];
             if (spriteSearch.GenderAssignment == genderAssignment
-                || spriteSearch.GenderAssignment == DollPart.Gender.Neutral)
+                || spriteSearch.GenderAssignment == DollPart.Gender.None)
             {
                 maleList.Add(i);
             }

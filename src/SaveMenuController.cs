@@ -116,8 +116,8 @@ public class SaveMenuController : MonoBehaviour
 
     /// <summary>
     /// Each subdirectory of "saves", relative to the working directory, counts as one save. It is
-    /// named by the part after the last backslash. If listing fails, the error is logged and the
-    /// list returned so far.
+    /// named by the part after the last path separator. If listing fails, the error is logged and
+    /// the list returned so far.
     /// </summary>
     private List<FileDataRecord> _buildFileDataObjList()
     {
@@ -129,7 +129,7 @@ public class SaveMenuController : MonoBehaviour
             foreach(string dir in dirs)
             {
                 FileDataRecord record = new FileDataRecord();                
-                string[] pathNames = dir.Split('\\');
+                string[] pathNames = dir.Split(Path.DirectorySeparatorChar);
                 string fileName = pathNames[pathNames.Length - 1];
                 record.FilePath = dir;
                 record.FileName = fileName;

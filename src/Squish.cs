@@ -115,7 +115,7 @@ public class Squish : MonoBehaviour
     {
         float sizeX = gameObject.GetComponent<SpriteRenderer>().sprite.bounds.size.y;
         float height = transform.localScale.y / sizeX;
-        Debug.Log("sizeX = " + sizeX + " height = " + height);
+        UnityEngine.Debug.Log("sizeX = " + sizeX + " height = " + height);
 
         Vector3 curPos = transform.localPosition;
         float halfHeight = sizeX * 0.5f;

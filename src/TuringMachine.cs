@@ -130,9 +130,7 @@ public class TuringMachine : MonoBehaviour
     public static int GetOctave(float frequency)
     {
         int octaveCount = 0;
-        // Uses 30.07 while FrequencyToNote uses 30.87, so a pitch between them counts one octave
-        // higher here.
-        while (frequency > 30.07)
+        while (frequency > 30.87f)
         {
             octaveCount++;
             frequency /= 2.0f; // downshift octave
