@@ -517,6 +517,7 @@ public static partial class GameScene
     {
         GameObject encounter = _make(name, null, typeof(SpriteRenderer), typeof(WorldMobAI), typeof(WorldMobMover), typeof(MobPartyFactory), typeof(Squish));
         encounter.GetComponent<SpriteRenderer>().sprite = _sprite(name);
+        encounter.GetComponent<WorldMobAI>().MoveEngine = encounter.GetComponent<WorldMobMover>();
         MobPartyFactory party = encounter.GetComponent<MobPartyFactory>();
         party.BossBp = boss;
         party.MookBpList = new List<GameObject> { mook };

@@ -151,8 +151,8 @@ public static class Program
         Vector3 center = camera.transform.position;
         bool Place(Vector3 world, out int line, out int column)
         {
-            column = Mathf.RoundToInt((world.x - center.x) / charWidth) + columnCount / 2;
-            line = lineCount / 2 - Mathf.RoundToInt((world.y - center.y) / lineHeight);
+            column = Mathf.RoundToInt(world.x / charWidth) - Mathf.RoundToInt(center.x / charWidth) + columnCount / 2;
+            line = lineCount / 2 - Mathf.RoundToInt(world.y / lineHeight) + Mathf.RoundToInt(center.y / lineHeight);
             return line >= 0 && line < lineCount && column >= 0 && column < columnCount;
         }
 

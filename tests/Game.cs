@@ -15,6 +15,7 @@ using Xunit;
 public sealed class Game : IDisposable
 {
     public const float FrameSeconds = 1f / 60f;
+    public bool CheckErrors = true;
     private readonly string _home = Directory.GetCurrentDirectory();
 
     public Game(int seed = 1)
@@ -46,7 +47,7 @@ public sealed class Game : IDisposable
     public void Frames(int count)
     {
         for (int i = 0; i < count; i++) EngineLoop.Frame(FrameSeconds);
-        Assert.Empty(EngineLoop.Errors);
+        if (CheckErrors) Assert.Empty(EngineLoop.Errors);
     }
 
     /// <summary>Starts a game from the main menu through the character creator.</summary>
