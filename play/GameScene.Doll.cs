@@ -29,11 +29,11 @@ public static partial class GameScene
         doll.MainItemList[1].MainHand = DollPart.HandPosition.High;
         doll.OffItemList = new List<DollPart> { _dollPart("Shield", DollPart.Gender.None) };
 
-        doll.HairSlider = _slider("HairSlider", designer, -1, doll.HairList.Count - 1, doll.HairSliderChange);
-        doll.EyeSlider = _slider("EyeSlider", designer, 0, doll.EyeList.Count - 1, doll.EyeSliderChange);
-        doll.HeadSlider = _slider("HeadSlider", designer, 0, doll.HeadList.Count - 1, doll.HeadSliderChange);
-        doll.BeardSlider = _slider("BeardSlider", designer, -1, doll.BeardList.Count - 1, doll.BeardSliderChange);
-        doll.BodyTypeSlider = _slider("BodyTypeSlider", designer, 0, 1, doll.BodyTypeSliderChange);
+        doll.HairSlider = _slider("HairSlider", designer, -1, doll.HairList.Count - 1, _ => doll.HairSliderChange());
+        doll.EyeSlider = _slider("EyeSlider", designer, 0, doll.EyeList.Count - 1, _ => doll.EyeSliderChange());
+        doll.HeadSlider = _slider("HeadSlider", designer, 0, doll.HeadList.Count - 1, _ => doll.HeadSliderChange());
+        doll.BeardSlider = _slider("BeardSlider", designer, -1, doll.BeardList.Count - 1, _ => doll.BeardSliderChange());
+        doll.BodyTypeSlider = _slider("BodyTypeSlider", designer, 0, 1, _ => doll.BodyTypeSliderChange());
         _add<Button>("Randomize", designer).onClick.AddListener(doll.Randomize);
 
         // The colour picker panel opens from a swatch and recolours it.
@@ -42,9 +42,9 @@ public static partial class GameScene
         ColorSelectionButton selection = pickerPanel.GetComponent<ColorSelectionButton>();
         selection.Picker = picker;
         selection.DollUpdater = doll;
-        _slider("Hue", pickerPanel.transform, 0, 1, () => { }).onValueChanged.AddListener(v => { picker.hsv.h = v; selection.OnColorPicked(); });
-        _slider("Saturation", pickerPanel.transform, 0, 1, () => { }).onValueChanged.AddListener(v => { picker.hsv.s = v; selection.OnColorPicked(); });
-        _slider("Brightness", pickerPanel.transform, 0, 1, () => { }).onValueChanged.AddListener(v => { picker.hsv.v = v; selection.OnColorPicked(); });
+        _slider("Hue", pickerPanel.transform, 0, 1, v => { picker.hsv.h = v; selection.OnColorPicked(); });
+        _slider("Saturation", pickerPanel.transform, 0, 1, v => { picker.hsv.s = v; selection.OnColorPicked(); });
+        _slider("Brightness", pickerPanel.transform, 0, 1, v => { picker.hsv.v = v; selection.OnColorPicked(); });
         doll.HairColorSwatch = _swatch("HairColor", designer, pickerPanel, selection);
         doll.EyeColorSwatch = _swatch("EyeColor", designer, pickerPanel, selection);
         doll.SkinColorSwatch = _swatch("SkinColor", designer, pickerPanel, selection);
@@ -69,12 +69,12 @@ public static partial class GameScene
         return part;
     }
 
-    private static Slider _slider(string name, Transform parent, float min, float max, UnityEngine.Events.UnityAction onChange)
+    private static Slider _slider(string name, Transform parent, float min, float max, UnityEngine.Events.UnityAction<float> onChange)
     {
         Slider slider = _add<Slider>(name, parent);
         slider.minValue = min;
         slider.maxValue = max;
-        slider.onValueChanged.AddListener(_ => onChange());
+        slider.onValueChanged.AddListener(onChange);
         return slider;
     }
 

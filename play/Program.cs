@@ -18,11 +18,14 @@ using UnityEngine.UI;
 /// The start: runs the game's scene on the engine stand-in's frame loop in real time. Each typed
 /// line is read as tokens, one a frame: a key name presses that key, "text" types into the focused
 /// field, "click Name" clicks a button or field, "slide Name 0.4" sets a slider. After each frame
-/// the texts that changed are printed; after each line the camera's view is drawn.
+/// the texts that changed are printed; half a second after each line the camera's view is drawn
+/// and the next line is read.
 /// </summary>
 public static class Program
 {
     private const float FrameSeconds = 1f / 60f;
+    /// <summary>Frames the game runs after a line's last command before the view is drawn and the next line read.</summary>
+    private const int SettleFrames = 30;
     private static readonly Dictionary<Text, string> _shown = new Dictionary<Text, string>();
 
     public static void Main(string[] args)
@@ -33,6 +36,7 @@ public static class Program
 
         SceneManager.AddScene(GameScene.Name, GameScene.Build);
         SceneManager.LoadScene(GameScene.Name);
+        EngineLoop.Frame(0);
 
         var lines = new BlockingCollection<string>();
         new Thread(() =>
@@ -46,23 +50,28 @@ public static class Program
         double last = 0;
         var tokens = new Queue<string>();
         bool lineOpen = false;
+        int settled = 0;
         while (!EngineLoop.QuitRequested)
         {
-            if (tokens.Count == 0 && lineOpen)
+            if (tokens.Count > 0)
+            {
+                Apply(tokens);
+            }
+            else if (lineOpen && ++settled >= SettleFrames)
             {
                 Console.WriteLine(DrawView());
                 lineOpen = false;
             }
-            if (tokens.Count == 0)
+            else if (!lineOpen && lines.TryTake(out string line))
             {
-                if (lines.IsCompleted) break;
-                if (lines.TryTake(out string line))
-                {
-                    Tokenize(line).ForEach(tokens.Enqueue);
-                    lineOpen = true;
-                }
+                Tokenize(line).ForEach(tokens.Enqueue);
+                lineOpen = true;
+                settled = 0;
             }
-            if (tokens.Count > 0) Apply(tokens);
+            else if (!lineOpen && lines.IsCompleted)
+            {
+                break;
+            }
 
             Thread.Sleep(Math.Max(0, (int)((last + FrameSeconds - clock.Elapsed.TotalSeconds) * 1000)));
             double now = clock.Elapsed.TotalSeconds;

@@ -102,8 +102,8 @@ namespace UnityEngine
             {
                 if (obj is GameObject go)
                 {
-                    go.transform.parent = null;
                     _destroyNow(go);
+                    go.transform.Detach();
                 }
                 else if (obj is Component c)
                 {
