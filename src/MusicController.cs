@@ -202,12 +202,13 @@ public class MusicController : MonoBehaviour
     }
 
     /// <summary>
-    /// Only menu, combat intro and victory progressions are polled; the other progression methods
-    /// run only when called directly.
+    /// Polls the menu, first song, combat intro and victory progressions; each acts only in its own
+    /// states.
     /// </summary>
     private void _handleState()
     {
         _startNewMenuMusicProgression();
+        _firstGameMusicProgression();
         _combatStartProgression();
         _combatWinProgression();
     }
