@@ -44,7 +44,7 @@ public class StatDisplay : MonoBehaviour
         {
             damageAspect = stats.GetBestDamageAspect();
         }
-        int damageMod = stats.MeleeDamage + inv.GetTotalModFromAllEquiped("Damage Mod");
+        int damageMod = stats.MeleeDamage + inv.GetTotalModFromAllEquiped("Melee Damage");
         // With 1 roll, size 8 and mod 2 this gives "1d8+2". A mod of -1 gives "1d8-1", and 0 gives
         // "1d8".
         string damageRoll = damageAspect.DamageRolls + "d" + damageAspect.DamageSize + (damageMod > 0 ? "+" : "");

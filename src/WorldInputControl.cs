@@ -57,6 +57,8 @@ public class WorldInputControl : MonoBehaviour
     public void SetPlayerParty(GameObject playerCharacter)
     {
         _playerParty = playerCharacter;
+        // A new or loaded party starts with the initiative count reset, so no turn is taken yet.
+        _lastTurnNumber = -1;
     }
 
     /// <summary>
