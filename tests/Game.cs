@@ -21,12 +21,15 @@ public sealed class Game : IDisposable
     public Game(int seed = 1)
     {
         Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("game").FullName);
+        SceneManager.AddScene(GameScene.Name, GameScene.Build);
+        SceneManager.LoadScene(GameScene.Name);
+        EngineLoop.Frame(0);
+        // The shared seed is made once a run, so every game after this draws the same numbers.
+        _ = Seed.Instance;
         UnityEngine.Random.InitState(seed);
         EngineLoop.Errors.Clear();
         MessageHistory.Instance.EntryList.Clear();
-        SceneManager.AddScene(GameScene.Name, GameScene.Build);
-        SceneManager.LoadScene(GameScene.Name);
-        Frames(2);
+        Frames(1);
     }
 
     /// <summary>Each line's commands are applied one a frame, as the console does.</summary>
