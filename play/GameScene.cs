@@ -129,8 +129,11 @@ public static partial class GameScene
         playerPanel.transform.parent.gameObject.SetActive(false);
         mobPanel.transform.parent.gameObject.SetActive(false);
 
-        MenuControl mainMenu = _menu("MainMenu", ui, menuSelect, "Main Menu", "New Game", "Controls", "Sound", "Save Game", "Load Game", "Quit");
-        MainMenuControl mainMenuControl = mainMenu.gameObject.AddComponent<MainMenuControl>();
+        // MainMenuControl comes first on its object, so that it sees Escape, and saves the
+        // configuration, before the menu closes.
+        GameObject mainMenuObj = _make("MainMenu", ui, typeof(RectTransform), typeof(MainMenuControl));
+        MenuControl mainMenu = _menu(mainMenuObj, menuSelect, "Main Menu", "New Game", "Controls", "Sound", "Save Game", "Load Game", "Quit");
+        MainMenuControl mainMenuControl = mainMenuObj.GetComponent<MainMenuControl>();
         // Escape does not close the menu until a game is running.
         mainMenu.DeactivateEscape = true;
 
@@ -165,7 +168,7 @@ public static partial class GameScene
         saveMenu.MenuBeep = menuSelect;
         saveMenu.FileFieldList = _fileFields("SaveSlot", saveDialog, saveMenu, null);
 
-        MenuControl loadConfirm = _menu("LoadConfirmDialog", ui, menuSelect, "Load a game? Unsaved progress is lost.", "Yes", "No");
+        MenuControl loadConfirm = _menu(_make("LoadConfirmDialog", ui, typeof(RectTransform)), menuSelect, "Load a game? Unsaved progress is lost.", "Yes", "No");
         loadConfirm.IsConfirmation = true;
         SaveMenuConfirmation confirmation = loadConfirm.gameObject.AddComponent<SaveMenuConfirmation>();
         confirmation.ThisMenu = loadConfirm;
@@ -182,11 +185,11 @@ public static partial class GameScene
         loadMenu.FileFieldList = _fileFields("LoadSlot", loadDialog, null, loadMenu);
         confirmation.GameLoadMenu = loadDialog;
 
-        MenuControl inventoryMenu = _menu("InventoryMenu", ui, menuSelect, "Inventory");
+        MenuControl inventoryMenu = _menu(_make("InventoryMenu", ui, typeof(RectTransform)), menuSelect, "Inventory");
         inventoryMenu.IsDynamicMenu = true;
         InventoryAction inventoryAction = inventoryMenu.gameObject.AddComponent<InventoryAction>();
 
-        MenuControl statMenu = _menu("StatPanel", ui, menuSelect, "Stats", "Attributes", "Conditions");
+        MenuControl statMenu = _menu(_make("StatPanel", ui, typeof(RectTransform)), menuSelect, "Stats", "Attributes", "Conditions");
         MessageDisplayControl statusPopup = _dialog("StatusPopup", ui, "");
         StatDisplay statPanel = statMenu.gameObject.AddComponent<StatDisplay>();
         StatusPanelActions statActions = statMenu.gameObject.AddComponent<StatusPanelActions>();
@@ -200,7 +203,7 @@ public static partial class GameScene
         MessageDisplayControl creator = _dialog("CharacterCreator", ui, "Create your character: type a name, Return to accept");
         PaperDollFactory doll = _buildPaperDoll(creator.transform, eventSystem);
         MessageDisplayControl badName = _dialog("BadNameBox", ui, "Your character needs a name.");
-        MenuControl attributeMenu = _menu("AttributeMenu", ui, menuSelect, "Choose an attribute");
+        MenuControl attributeMenu = _menu(_make("AttributeMenu", ui, typeof(RectTransform)), menuSelect, "Choose an attribute");
         attributeMenu.IsDynamicMenu = true;
         attributeMenu.DeactivateEscape = true;
         AttributeSelectMenuControl attributeSelect = attributeMenu.gameObject.AddComponent<AttributeSelectMenuControl>();
@@ -221,7 +224,7 @@ public static partial class GameScene
         {
             creator.gameObject.SetActive(true);
             creator.Setup(mainMenu.gameObject);
-            mainMenu.enabled = false;
+            mainMenu.gameObject.SetActive(false);
         });
         _action(mainMenu, mainMenuControl.ConfigureInput);
         _action(mainMenu, mainMenuControl.ConfigureSound);
@@ -426,11 +429,11 @@ public static partial class GameScene
     }
 
     /// <summary>A text menu; its options run the actions added with _action, in order.</summary>
-    private static MenuControl _menu(string name, Transform parent, AudioSource selectSound, string title, params string[] options)
+    private static MenuControl _menu(GameObject menuObj, AudioSource selectSound, string title, params string[] options)
     {
-        MenuControl menu = _make(name, parent, typeof(RectTransform), typeof(MenuControl)).GetComponent<MenuControl>();
-        menu.MenuTitleObj = _text(name + "Title", menu.transform);
-        menu.MenuOptionObj = _text(name + "Options", menu.transform);
+        MenuControl menu = menuObj.AddComponent<MenuControl>();
+        menu.MenuTitleObj = _text(menuObj.name + "Title", menu.transform);
+        menu.MenuOptionObj = _text(menuObj.name + "Options", menu.transform);
         menu.MenuTitle = title;
         menu.OptionTextList.AddRange(options);
         menu.MenuSelectSound = selectSound;

@@ -42,6 +42,12 @@ public class SaveInputFieldControl : MonoBehaviour
         }
         else
         {
+            // Only the field that had focus hands the controllers back, and handles Escape and
+            // Return, once it has lost the focus.
+            if (!_isActiveField)
+            {
+                return;
+            }
             MsgCtl.enabled = true;
             if (SaveCtl != null)
             {
@@ -50,11 +56,6 @@ public class SaveInputFieldControl : MonoBehaviour
             if (LoadCtl != null)
             {
                 LoadCtl.enabled = true;
-            }
-            // Escape and Return are handled only after this field has had focus and then lost it.
-            if (!_isActiveField)
-            {
-                return;
             }
             if (Input.GetKeyDown(KeyCode.Escape))
             {

@@ -58,6 +58,8 @@ public class SaveMenuController : MonoBehaviour
             field.text = saveName;
         }
         SaveManager.Save(saveName, PleaseWaitBox);
+        // Saving closes the menus it came from; this dialog is one of them.
+        gameObject.SetActive(false);
     }
 
     /// <summary>
