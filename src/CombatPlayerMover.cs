@@ -105,9 +105,12 @@ public class CombatPlayerMover : MonoBehaviour
     /// <summary>
     /// Returns true when the character waits or starts a step. Attacks, refused steps and fleeing
     /// return false; an attack or refusal nudges toward the tile and ends the turn on the way back.
+    /// A step or nudge under way is the turn's action, so a key pressed meanwhile does nothing.
     /// </summary>
     public bool AttemptMove(MoveDirection direction)
     {
+        if (_isMoving || _isNudging) return false;
+
         if (direction == MoveDirection.Wait)
         {
             CombatInitiative.EndTurn();

@@ -42,6 +42,11 @@ public class CombatStats : MonoBehaviour
         }
     }
 
+    private void Start()
+    {
+        _setStartingAspects();
+    }
+
     public int HitPointMod
     {
         get { return BaseHpMod + _getTotalModFromAllAspects("Hit Point Mod"); }
@@ -193,6 +198,20 @@ public class CombatStats : MonoBehaviour
         BaseSpeed = dataObj.BaseSpeed;
         AspectList = dataObj.AttributeList;
         ConditionList = dataObj.ConditionList;
+    }
+
+    /// <summary>
+    /// Natural weapons go by the object's name, the way Inventory hands out starting gear: a
+    /// CrawlingClaw, which carries no weapon, fights with its claw.
+    /// </summary>
+    private void _setStartingAspects()
+    {
+        switch (gameObject.name)
+        {
+            case "CrawlingClaw":
+                AddAttribute(AspectFactory.CreateClaw());
+                break;
+        }
     }
 
     /// <summary>

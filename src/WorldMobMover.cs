@@ -35,7 +35,8 @@ public class WorldMobMover : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        
+        // The map position starts on the cell the mob was placed on.
+        _myTargetTile = CurrentBoardCoord;
     }
 
     // Update is called once per frame

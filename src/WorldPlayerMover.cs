@@ -54,6 +54,8 @@ public class WorldPlayerMover : MonoBehaviour
         // following.
         FovControl.DrawViewDistanceFromZero();
         FovControl.transform.position = transform.position;
+        // The map position starts on the cell the party was placed on.
+        _myTargetTile = CurrentBoardCoord;
     }
 
     // Update is called once per frame
