@@ -1175,7 +1175,7 @@ public class PaperDollFactory : MonoBehaviour
     }
 
     /// <summary>
-    /// Untagged (None) parts are eligible for both genders. An empty result is only logged, and picking
+    /// Untagged (None) parts suit both genders. An empty result is only logged, and picking
     /// from it would then fail.
     /// </summary>
     private List<int> _getGenderedPartList(List<DollPart> sourceList, DollPart.Gender genderAssignment)
