@@ -144,15 +144,13 @@ public static partial class GameScene
         string[] volumeNames = { "MasterVolume", "MusicVolume", "EffectsVolume" };
         for (int i = 0; i < 3; i++)
         {
-            Slider slider = _add<Slider>(volumeNames[i], soundConfig.transform);
-            slider.minValue = -80;
-            slider.maxValue = 0;
-            VolumeSliderControl volume = slider.gameObject.AddComponent<VolumeSliderControl>();
+            VolumeSliderControl volume = null;
+            Slider slider = _slider(volumeNames[i], soundConfig.transform, -80, 0, _ => volume.AdjustVolume());
+            volume = slider.gameObject.AddComponent<VolumeSliderControl>();
             volume.ExposedParameterName = volumeNames[i];
             volume.SliderObject = slider;
             volume.CentralMixer = mixer;
             volume.MenuSelectSound = menuSelect;
-            slider.onValueChanged.AddListener(_ => volume.AdjustVolume());
             volumes[i] = volume;
         }
 
@@ -264,8 +262,6 @@ public static partial class GameScene
         };
 
         // Wiring
-        CameraCenter cameraCenter = cameraObj.GetComponent<CameraCenter>();
-
         worldInput.WorldGrid = worldGrid;
         worldInput.WorldData = worldFactory;
         worldInput.BiomeTilemap = worldTilemap;
