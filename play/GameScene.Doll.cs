@@ -42,9 +42,11 @@ public static partial class GameScene
         ColorSelectionButton selection = pickerPanel.GetComponent<ColorSelectionButton>();
         selection.Picker = picker;
         selection.DollUpdater = doll;
-        _slider("Hue", pickerPanel.transform, 0, 1, v => { picker.hsv.h = v; selection.OnColorPicked(); });
-        _slider("Saturation", pickerPanel.transform, 0, 1, v => { picker.hsv.s = v; selection.OnColorPicked(); });
-        _slider("Brightness", pickerPanel.transform, 0, 1, v => { picker.hsv.v = v; selection.OnColorPicked(); });
+        Slider hue = _slider("Hue", pickerPanel.transform, 0, 1, v => { picker.hsv.h = v; selection.OnColorPicked(); });
+        Slider saturation = _slider("Saturation", pickerPanel.transform, 0, 1, v => { picker.hsv.s = v; selection.OnColorPicked(); });
+        Slider brightness = _slider("Brightness", pickerPanel.transform, 0, 1, v => { picker.hsv.v = v; selection.OnColorPicked(); });
+        // The sliders show the colour that the picker opens on.
+        picker.onShow = hsv => { hue.SetValueWithoutNotify(hsv.h); saturation.SetValueWithoutNotify(hsv.s); brightness.SetValueWithoutNotify(hsv.v); };
         doll.HairColorSwatch = _swatch("HairColor", designer, pickerPanel, selection);
         doll.EyeColorSwatch = _swatch("EyeColor", designer, pickerPanel, selection);
         doll.SkinColorSwatch = _swatch("SkinColor", designer, pickerPanel, selection);

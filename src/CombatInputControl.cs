@@ -42,11 +42,11 @@ public class CombatInputControl : MonoBehaviour
         if (_currentPlayerCharacter == null) return;
 
         CombatStats pcStats = _currentPlayerCharacter.GetComponent<CombatStats>();
-        // A sleeping character ends the turn here, but the method keeps going, so keys pressed
-        // this frame are still read.
+        // A sleeping character ends the turn here and reads no keys.
         if (_isHasImmobilizingCondition(pcStats))
         {
             CombatInitiative.EndTurn();
+            return;
         }
         
         var movementEngine = _currentPlayerCharacter.GetComponent<CombatPlayerMover>();

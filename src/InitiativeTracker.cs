@@ -106,7 +106,8 @@ public class InitiativeTracker : MonoBehaviour
 	{
 		get
 		{
-            // Throws if the queue is empty.
+            // With an empty queue it is nobody's turn.
+            if (_initiativeOrder.Count == 0) return false;
             bool isPcTurn = WorldPlayerMover.IsPlayerParty(_initiativeOrder[0]);
             bool isCharacterTurn = CombatPlayerMover.IsPlayer(_initiativeOrder[0]);
             return isPcTurn || isCharacterTurn;

@@ -64,8 +64,8 @@ public class InventoryAction : MonoBehaviour {
 	
 	
 	/// <summary>
-	/// The inventory's object needs TokenDataHolder and SpriteRenderer, and it or a parent needs
-	/// PlayerPartyControl. If one is missing, this throws.
+	/// The inventory's object needs TokenDataHolder and SpriteRenderer, or this throws. In combat
+	/// no PlayerPartyControl is above it, and the party sprite is left alone.
 	/// </summary>
 	private void _updateToken() {
 		// Update paper doll look
@@ -76,7 +76,7 @@ public class InventoryAction : MonoBehaviour {
 		// If gear set on party leader, update party sprite
 		PlayerPartyControl pc = TargetInventory.GetComponentInParent<PlayerPartyControl>();
 		// Only the leader's gear changes the party sprite.
-		if (pc.IsPartyLeader(TargetInventory.gameObject))
+		if (pc != null && pc.IsPartyLeader(TargetInventory.gameObject))
 			pc.UpdatePartySprite();
 	}
 		

@@ -420,8 +420,8 @@ public class MenuControl : MonoBehaviour
     private bool _isInventoryAction(int index)
     {
         // Case-insensitive substring test on the stored name. Any name containing "inventory"
-        // counts.
-        return ActionNameList[index].ToLower().Contains("inventory");
+        // counts; a letter past the last option is none.
+        return index < ActionNameList.Count && ActionNameList[index].ToLower().Contains("inventory");
     }
 
     /// <summary>

@@ -131,6 +131,8 @@ public class ModeSwitcher : MonoBehaviour
         _isAmbushed = false;
         _playerParty = playerParty;
         _whoseWorldTurnIsIt = playerParty.gameObject;
+        // A finished fight leaves its turns in the combat queue; a rest takes none until an ambush.
+        CombatInitiative.Initialize();
 
         CameraCenter cc = Camera.main.GetComponent<CameraCenter>();
         cc.StopMoving();

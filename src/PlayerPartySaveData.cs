@@ -41,6 +41,7 @@ public class PlayerPartySaveData
         WorldPlayerMover mover = partyObj.GetComponent<WorldPlayerMover>();
         mover.CurrentBoardCoord = CurrentBoardCoord;
         mover.CurrentChunkCoord = CurrentChunkCoord;
+        mover.StopMovement();
         mover.BuildWorldAroundPlayer();
         mover.FovControl.transform.position = Position;
         Camera.main.transform.position = new Vector3(Position.x, Position.y, Camera.main.transform.position.z);

@@ -209,6 +209,19 @@ public class WorldPlayerMover : MonoBehaviour
         return _myTargetTile;
     }
 
+    /// <summary>
+    /// Drops any step or nudge under way and puts the map position, the move effort and the
+    /// world's last known party cell on CurrentBoardCoord, as Start does; a load calls it.
+    /// </summary>
+    public void StopMovement()
+    {
+        _isMoving = false;
+        _isNudging = false;
+        _moveEffort = 0;
+        _myTargetTile = CurrentBoardCoord;
+        WorldData.LastKnownPcBoardCoord = CurrentBoardCoord;
+    }
+
     public void Nudge(MoveDirection direction)
     {
         Vector2Int destTile = GetAdjacentHexCoordinates(CurrentBoardCoord, direction);

@@ -33,6 +33,9 @@ namespace uCPf
     {
         public HSV hsv;
 
+        /// <summary>Called with the colour the picker opens on, so that its controls show it.</summary>
+        public System.Action<HSV> onShow;
+
         public Color color
         {
             get => hsv;
@@ -43,6 +46,7 @@ namespace uCPf
         public void Show(Color c)
         {
             color = c;
+            onShow?.Invoke(hsv);
             gameObject.SetActive(true);
         }
     }

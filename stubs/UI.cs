@@ -111,6 +111,8 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(clamped);
             }
         }
+
+        public void SetValueWithoutNotify(float input) => _value = Math.Clamp(input, minValue, maxValue);
     }
 
     /// <summary>

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -32,6 +34,36 @@ public class CharacterTests
         game.Play("Escape");
         Assert.False(Game.Find<MenuControl>("InventoryMenu").gameObject.activeSelf);
         Assert.Equal(turns + 1, Game.Find<InitiativeTracker>("WorldGrid").TurnsComplete);
+    }
+
+    [Fact]
+    public void InCombatTheInventoryMenuUnequipsAndEquipsAndIsRedrawn()
+    {
+        using var game = new Game(3);
+        Inventory gear = CombatTests.StartCombat(game).GetComponent<Inventory>();
+        CombatTests.UntilHeroTurn(game);
+
+        game.Play("I", "A");
+        Assert.Null(gear.MainHandSlot);
+        Assert.Equal(new[] { "(Offhand) Shield", "(Armor) Leather Armor", "Shortsword" }, _options("InventoryMenu"));
+        game.Play("C");
+        Assert.Equal("Shortsword", gear.MainHandSlot.Name);
+        Assert.Equal(new[] { "(Mainhand) Shortsword", "(Offhand) Shield", "(Armor) Leather Armor" }, _options("InventoryMenu"));
+    }
+
+    [Fact]
+    public void ALetterPastADynamicMenusOptionsRunsNothingAndOnlyLogsTheMenusMessage()
+    {
+        using var game = new Game(1);
+        game.NewGame();
+        game.Play("I");
+        var log = new StringWriter();
+        TextWriter stderr = Console.Error;
+        Console.SetError(log);
+        try { game.Play("D"); } finally { Console.SetError(stderr); }
+
+        Assert.Equal(new[] { "(Mainhand) Shortsword", "(Offhand) Shield", "(Armor) Leather Armor" }, _options("InventoryMenu"));
+        Assert.Equal("Error: Index 3 is out of range.", log.ToString().Split(" Attempting")[0]);
     }
 
     [Fact]
@@ -112,8 +144,10 @@ public class CharacterTests
         game.Play("click HairColor", "slide Hue 0.5");
         Assert.True(doll.HairColorSwatch.color == picked);
         Assert.True(doll.HairColor == picked);
-        game.Play("click Done");
+        game.Play("slide Saturation 1", "slide Brightness 1", "click Done");
         Assert.False(Game.Find<ColorPicker>("ColorPicker").gameObject.activeSelf);
+        game.Play("click Color2", "slide Hue 0.5", "slide Saturation 1", "slide Brightness 1", "click Done");
+        Assert.True(doll.Color2 == doll.HairColor);
 
         game.Play("Return");
         Assert.True(Game.Find<MessageDisplayControl>("BadNameBox").gameObject.activeSelf);

@@ -152,12 +152,7 @@ public class CombatTests
         using var game = new Game(9);
         CombatPlayerMover hero = StartCombat(game, out GameObject encounter);
 
-        for (int turn = 0; turn < 30 && Field.gameObject.activeSelf; turn++)
-        {
-            UntilHeroTurn(game);
-            Act(game, Key(StepTowardSouthEdge(hero)));
-        }
-        game.Frames(1);
+        Flee(game, hero);
 
         Assert.Contains("Hero flees combat!", Game.Messages);
         Assert.True(Game.Find<Transform>("World").gameObject.activeSelf);
@@ -244,12 +239,20 @@ public class CombatTests
         Assert.True(Game.Find<GameOverControl>("GameOverScreen").gameObject.activeInHierarchy);
     }
 
-    [Fact]
-    public void RestingByTheCampfireHealsTheSleepersAndReturnsToTheWorld()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void RestingByTheCampfireHealsTheSleepersWhoIgnoreTheKeysAndReturnsToTheWorld(bool afterCombat)
     {
-        using var game = new Game(14) { CheckErrors = false };
+        using var game = new Game(14);
         GameObject party = game.NewGame("Hero");
         CombatStats hero = party.transform.GetChild(0).GetComponent<CombatStats>();
+        if (afterCombat)
+        {
+            hero.BaseHitPoints = 1000;
+            Flee(game, EnterCombat(game));
+            game.Frames(60);
+        }
         hero.AccumulatedWounds = 3;
         Game.Find<ModeSwitcher>("GameManager").EncounterChance = 0;
 
@@ -259,18 +262,22 @@ public class CombatTests
         Assert.Equal(Mobs, hero.transform.parent);
         Assert.True(hero.HasCondition("Asleep"));
         Assert.Contains("Asleep", Game.Find<Text>("PlayerCombatPanel").text);
+        Vector3 camp = hero.transform.position;
+        game.Play("Keypad8", "Keypad2", "Keypad4", "Keypad6", "S");
+        Assert.True(hero.transform.position == camp);
+        Assert.False(Turns.IsPlayerTurn);
+        Assert.False(Game.Find<StatDisplay>("StatPanel").gameObject.activeSelf);
         game.Frames(RestFrames);
         Assert.Equal(0, hero.AccumulatedWounds);
         Assert.False(hero.HasCondition("Asleep"));
         Assert.Equal(party.transform, hero.transform.parent);
         Assert.True(Game.Find<Transform>("World").gameObject.activeSelf);
-        AssertOnlyTheEmptyQueueErrors();
     }
 
     [Fact]
     public void AnAmbushTurnsTheRestIntoCombatWithTheSleepers()
     {
-        using var game = new Game(15) { CheckErrors = false };
+        using var game = new Game(15);
         CombatStats hero = game.NewGame("Hero").transform.GetChild(0).GetComponent<CombatStats>();
         Game.Find<ModeSwitcher>("GameManager").EncounterChance = 6;
 
@@ -287,13 +294,19 @@ public class CombatTests
         Assert.NotEmpty(Game.Find<Text>("MobCombatPanel").text);
         UntilHeroTurn(game);
         Assert.True(Turns.IsPlayerTurn);
-        AssertOnlyTheEmptyQueueErrors();
+        // Only a natural 20 wakes the hero now.
+        Aspect deepSleep = new Aspect("Deep Sleep", AspectType.Condition);
+        deepSleep.Data["Wake Chance"] = -100;
+        hero.AddCondition(deepSleep);
+        game.Play("S");
+        Assert.True(hero.HasCondition("Asleep"));
+        Assert.False(Game.Find<StatDisplay>("StatPanel").gameObject.activeSelf);
     }
 
     [Fact]
     public void AHitWakesAnAmbushedSleeper()
     {
-        using var game = new Game(17) { CheckErrors = false };
+        using var game = new Game(17);
         CombatStats hero = game.NewGame("Hero").transform.GetChild(0).GetComponent<CombatStats>();
         Game.Find<ModeSwitcher>("GameManager").EncounterChance = 6;
         game.Play("R");
@@ -310,7 +323,6 @@ public class CombatTests
         Assert.Contains(Game.Messages.Skip(logged), m => m.Contains(" hits Hero "));
         Assert.False(hero.HasCondition("Asleep"));
         Assert.DoesNotContain("Asleep", Game.Find<Text>("PlayerCombatPanel").text);
-        AssertOnlyTheEmptyQueueErrors();
     }
 
     [Theory]
@@ -390,7 +402,7 @@ public class CombatTests
         return Game.Find<Transform>("WorldMobs").Cast<Transform>().Last().gameObject;
     }
 
-    private static CombatPlayerMover StartCombat(Game game) => StartCombat(game, out _);
+    internal static CombatPlayerMover StartCombat(Game game) => StartCombat(game, out _);
 
     /// <summary>A new game whose party walks north into a skeleton band placed next to it.</summary>
     private static CombatPlayerMover StartCombat(Game game, out GameObject encounter)
@@ -413,7 +425,7 @@ public class CombatTests
         return Game.Find<CombatPlayerMover>("Hero");
     }
 
-    private static void UntilHeroTurn(Game game)
+    internal static void UntilHeroTurn(Game game)
     {
         for (int frame = 0; frame < 600 && Field.gameObject.activeSelf && !Turns.IsPlayerTurn; frame++)
         {
@@ -488,16 +500,14 @@ public class CombatTests
         obstacle.transform.position = Field.GetWorldPosOfTile(tile);
     }
 
-    /// <summary>
-    /// A rest before any combat runs the combat input on an empty initiative queue, which throws
-    /// every frame; no other error may show.
-    /// </summary>
-    private static void AssertOnlyTheEmptyQueueErrors()
+    /// <summary>The hero steps toward the south edge on its turns until it walks off the battlefield.</summary>
+    private static void Flee(Game game, CombatPlayerMover hero)
     {
-        Assert.All(EngineLoop.Errors, e =>
+        for (int turn = 0; turn < 30 && Field.gameObject.activeSelf; turn++)
         {
-            Assert.IsType<ArgumentOutOfRangeException>(e);
-            Assert.Contains("InitiativeTracker.get_IsPlayerTurn", e.StackTrace);
-        });
+            UntilHeroTurn(game);
+            Act(game, Key(StepTowardSouthEdge(hero)));
+        }
+        game.Frames(1);
     }
 }

@@ -43,6 +43,27 @@ public class SaveAndMusicTests : IDisposable
     }
 
     [Fact]
+    public void ALoadDuringAStepPutsThePartyAndWhatTheEncountersSeeOfItOnTheSavedCell()
+    {
+        using var game = new Game(1);
+        WorldPlayerMover party = game.NewGame("Hero").GetComponent<WorldPlayerMover>();
+        game.Play("F5");
+        Vector2Int savedCell = party.CurrentBoardCoord;
+        Vector3 savedPosition = party.transform.position;
+        game.Play("Keypad8");
+        game.Frames(60);
+        game.Play("Keypad8");
+        Assert.NotEqual(savedCell, party.CurrentBoardCoord);
+
+        game.Play("F9");
+        game.Frames(60);
+
+        Assert.Equal(savedCell, party.GetMapPosition());
+        Assert.Equal(savedCell, Game.Find<WorldFactory>("WorldGrid").LastKnownPcBoardCoord);
+        Assert.True(party.transform.position == savedPosition);
+    }
+
+    [Fact]
     public void TheSaveDialogSavesUnderTheTypedNameAndTheLoadDialogListsNewestFirstAndLoadsTheChosenSlot()
     {
         using var game = new Game(1);
