@@ -40,9 +40,8 @@ public class CombatAttack
 
     public static string GenHpStat(CombatStats stats, Inventory inv)
     {
-        // HP is shown against the inventory-adjusted maximum, but deaths compare wounds with
-        // GetTotalHitPoints alone, so a positive HitPointMod can show HP remaining on a combatant
-        // that is already dead.
+        // HP is shown against the inventory-adjusted maximum, the same total deaths compare wounds
+        // with.
         int maxHp = stats.GetTotalHitPoints() + inv.HitPointMod;
         int wounds = stats.AccumulatedWounds;
 
@@ -118,7 +117,7 @@ public class CombatAttack
         _doHitVisual(stats.gameObject, damage);
         
         // The hit visual runs even on a killing blow, before the object is deactivated.
-        if (stats.AccumulatedWounds >= stats.GetTotalHitPoints())
+        if (stats.AccumulatedWounds >= stats.GetTotalHitPoints() + stats.GetComponent<Inventory>().HitPointMod)
         {
             _killVictim(stats, mode);
         }
@@ -156,6 +155,8 @@ public class CombatAttack
 
         foreach (Transform combatant in MobParent)
         {
+            // A combatant killed this frame is deactivated but not yet destroyed.
+            if (combatant.gameObject.activeSelf == false) continue;
             Component comp = (Component)combatant;
             CombatStats stats = comp.GetComponent<CombatStats>();
             Inventory inv = comp.GetComponent<Inventory>();
@@ -237,7 +238,7 @@ public class CombatAttack
         }
 
         // if defender hp < target hp
-        if (DefenderStats.AccumulatedWounds >= DefenderStats.GetTotalHitPoints())
+        if (DefenderStats.AccumulatedWounds >= DefenderStats.GetTotalHitPoints() + DefenderInventory.HitPointMod)
         {
             _killDefender(AttackerStats, DefenderStats, MobParent, Mode);
             KillSound.Play();

@@ -91,12 +91,13 @@ public class CombatMobMover : MonoBehaviour
         // failure path resets it to the current tile.
         _myTargetTile = target;
 
-        // Occupancy can already have started a nudge attack on a player, so the turn ends here
-        // without further checks.
+        // Occupancy can already have started a nudge attack on a player, which ends the turn on its
+        // way back; otherwise the turn ends here. Either way no further checks are made.
         if (_isTargetSpaceOccupied(target))
         {
             _myTargetTile = currentLocation;
             _isMoving = false;
+            if (_isNudging) return true;
             CombatInitiative.EndTurn();
             return false;
         }
@@ -125,8 +126,7 @@ public class CombatMobMover : MonoBehaviour
 
         MessageHistory history = MessageHistory.Instance;
         // With no other mob left, combat ends at once; otherwise the mob is destroyed and the turn
-        // passed on. Either way execution continues below to start a move from the destroyed
-        // object.
+        // passed on. Either way the flight is the whole move.
         if (BattlefieldData.IsLocationOffMap(target))
         {
             history.Record(LogLevel.Combat, $"{gameObject.name} flees combat!");
@@ -140,6 +140,7 @@ public class CombatMobMover : MonoBehaviour
                 Destroy(gameObject);
                 CombatInitiative.EndTurn();
             }
+            return true;
         }
 
         int speedCost = 1;
@@ -195,6 +196,7 @@ public class CombatMobMover : MonoBehaviour
         {
             _myTargetTile = currentLocation;
             _isMoving = false;
+            if (_isNudging) return true;
             CombatInitiative.EndTurn();
             return false;
         }
@@ -234,6 +236,7 @@ public class CombatMobMover : MonoBehaviour
                 Destroy(gameObject);
                 CombatInitiative.EndTurn();
             }
+            return true;
         }
 
         int speedCost = 1;
@@ -276,12 +279,21 @@ public class CombatMobMover : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the tile last aimed at, not the tile under the transform; it starts at zero until
-    /// the first move attempt.
+    /// Returns the tile last aimed at, not the tile under the transform; it starts at the spawn
+    /// tile, which TakeMapPositionFromTransform sets.
     /// </summary>
     public Vector2Int GetMapPosition()
     {
         return _myTargetTile;
+    }
+
+    /// <summary>
+    /// Takes the tile under the transform as the map position, so a mob that has not tried a move
+    /// yet is found where it stands.
+    /// </summary>
+    public void TakeMapPositionFromTransform()
+    {
+        _myTargetTile = BattlefieldData.GetTileCoordsAtPosition(transform.position);
     }
 
     public void Nudge(MoveDirection direction)

@@ -91,7 +91,7 @@ public class CombatStats : MonoBehaviour
     }
 
     /// <summary>
-    /// Death is wounds reaching this; the Inventory's Hit Point Mod is not part of it.
+    /// Death is wounds reaching this plus the Inventory's Hit Point Mod, which callers add.
     /// </summary>
     public int GetTotalHitPoints()
     {

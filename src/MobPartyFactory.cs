@@ -102,6 +102,7 @@ public class MobPartyFactory : MonoBehaviour
         // GetComponent results are null and the assignments below throw.
         CombatMobMover mover = Mob.GetComponent<CombatMobMover>();
         mover.BattlefieldData = BattlefieldData;
+        mover.TakeMapPositionFromTransform();
         mover.Mode = Mode;
         mover.CombatInitiative = CombatInitiativeOrder;
         mover.PlayerCombatPanel = PlayerCombatPanel;
@@ -135,7 +136,7 @@ public class MobPartyFactory : MonoBehaviour
 
     /// <summary>
     /// Picks a random free tile in the enemy's part of the field. isOk is false when every attempt
-    /// lands on a tile a mob already holds.
+    /// lands on a tile a combatant or an obstacle already holds.
     /// </summary>
     private Vector2Int _getRandomMapLocation(out bool isOk)
     {
@@ -165,11 +166,11 @@ public class MobPartyFactory : MonoBehaviour
         for (int i = 0; i < gc.MaxMobMoveAttempts; i++)
         {
             int x = Random.Range(spawnStartX, maxX + 1);
-            int y = Random.Range(minX, maxY + 1);
+            int y = Random.Range(minX, maxY);
             Vector2Int testLocation = new Vector2Int(x, y);
 
-            // Only other mobs are checked here, not obstacles.
-            if (!CombatMobMover.IsTargetSpaceOccupiedByMob(testLocation, BattlefieldMobParent))
+            if (CombatPlayerMover.GetStatsForMobAtLocation(testLocation, BattlefieldMobParent) == null
+                && CombatPlayerMover.GetObstacleAtPosition(testLocation, CombatObstacleParent, BattlefieldData) == null)
             {
                 isOk = true;
                 return testLocation;

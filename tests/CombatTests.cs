@@ -90,6 +90,17 @@ public class CombatTests
     }
 
     [Fact]
+    public void EachMobStartsOnATileOfItsOwn()
+    {
+        using var game = new Game(2);
+        StartCombat(game);
+
+        List<Vector2Int> tiles = Mobs.Cast<Transform>().Where(m => m.GetComponent<CombatMobAI>() != null).Select(m => Tile(m)).ToList();
+        Assert.True(tiles.Count > 1);
+        Assert.Equal(tiles.Distinct(), tiles);
+    }
+
+    [Fact]
     public void SteppingOntoAnAdjacentMobAttacksItInsteadOfEntering()
     {
         using var game = new Game(7);
@@ -175,6 +186,27 @@ public class CombatTests
 
         Assert.Equal(target, Tile(hero));
         Assert.Equal(target, hero.GetMapPosition());
+    }
+
+    [Fact]
+    public void AMobThatRunsOffTheBattlefieldTakesNoStepAfterIt()
+    {
+        using var game = new Game(21);
+        CombatPlayerMover hero = StartCombat(game);
+        // Walled in by boulders, the hero is out of reach, so the mobs wander.
+        int ring = 0;
+        foreach (Vector2Int tile in Neighbours(Tile(hero)).Distinct()) Deploy("Boulder", tile, "Obstacle" + ring++);
+        AudioSource step = Game.Find<AudioSource>("MoveSound");
+
+        for (int frame = 0; frame < 20000 && !Game.Messages.Any(m => m.EndsWith(" flees combat!")); frame++)
+        {
+            step.Stop();
+            if (Turns.IsPlayerTurn) game.Play("Keypad5");
+            else game.Frames(1);
+        }
+
+        Assert.Contains(Game.Messages, m => m.EndsWith(" flees combat!"));
+        Assert.False(step.isPlaying);
     }
 
     [Fact]
@@ -304,13 +336,17 @@ public class CombatTests
     }
 
     [Fact]
-    public void AHitWakesAnAmbushedSleeper()
+    public void AHitWakesAnAmbushedSleeperWhoseGearHitPointsStillCount()
     {
         using var game = new Game(17);
         CombatStats hero = game.NewGame("Hero").transform.GetChild(0).GetComponent<CombatStats>();
         Game.Find<ModeSwitcher>("GameManager").EncounterChance = 6;
         game.Play("R");
         game.Frames(RestFrames);
+        Aspect mail = new Aspect("Mail", AspectType.Item);
+        mail.Data["Hit Point Mod"] = 100;
+        hero.GetComponent<Inventory>().ArmorSlot = mail;
+        hero.AccumulatedWounds = hero.GetTotalHitPoints();
         int logged = Game.Messages.Count();
 
         for (int frame = 0; frame < 6000 && !Game.Messages.Skip(logged).Any(m => m.Contains(" hits Hero ")); frame++)
@@ -321,6 +357,7 @@ public class CombatTests
         }
 
         Assert.Contains(Game.Messages.Skip(logged), m => m.Contains(" hits Hero "));
+        Assert.DoesNotContain("Hero is defeated!", Game.Messages);
         Assert.False(hero.HasCondition("Asleep"));
         Assert.DoesNotContain("Asleep", Game.Find<Text>("PlayerCombatPanel").text);
     }
@@ -490,9 +527,9 @@ public class CombatTests
         return null;
     }
 
-    private static void Deploy(string kind, Vector2Int tile)
+    private static void Deploy(string kind, Vector2Int tile, string name = "Obstacle0")
     {
-        ObstacleProperties obstacle = Game.Find<ObstacleProperties>("Obstacle0");
+        ObstacleProperties obstacle = Game.Find<ObstacleProperties>(name);
         if (kind == "Boulder") obstacle.DeployAsBoulder(BiomeType.Plains);
         if (kind == "Cactus") obstacle.DeployAsCactus(BiomeType.Plains);
         if (kind == "Rough") obstacle.DeployAsRough(BiomeType.Plains);
