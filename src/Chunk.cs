@@ -186,9 +186,10 @@ public class Chunk
         // Uses the first cell of the next chunk as an exclusive upper bound, so a point on the far
         // edge belongs to the neighbouring chunk.
         Vector2Int chunkTileMaxCoords = CalcCellBoardCoords(new Vector2Int(ChunkSize, ChunkSize));
-        Vector3 chunkMinWorldPos = GetWorldPosOfTile(chunkTileMinCoords, tileGrid);
-        Vector3 chunkMaxWorldPos = GetWorldPosOfTile(chunkTileMaxCoords, tileGrid);
-        // Compares tile centres, so each bound sits half a tile in from the true chunk edge.
+        // Each bound lies halfway between a chunk's first cell and the last cell of the chunk
+        // before it, on the edge between them rather than on a tile centre.
+        Vector3 chunkMinWorldPos = Vector3.Lerp(GetWorldPosOfTile(CalcCellBoardCoords(new Vector2Int(-1, -1)), tileGrid), GetWorldPosOfTile(chunkTileMinCoords, tileGrid), 0.5f);
+        Vector3 chunkMaxWorldPos = Vector3.Lerp(GetWorldPosOfTile(CalcCellBoardCoords(new Vector2Int(ChunkSize - 1, ChunkSize - 1)), tileGrid), GetWorldPosOfTile(chunkTileMaxCoords, tileGrid), 0.5f);
         bool isFittingXMinimum = worldPos.x >= chunkMinWorldPos.x;
         bool isFittingXMaximum = worldPos.x < chunkMaxWorldPos.x;
         bool isFittingYMinimum = worldPos.y >= chunkMinWorldPos.y;

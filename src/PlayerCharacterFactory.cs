@@ -227,6 +227,9 @@ public class PlayerCharacterFactory : MonoBehaviour
                 WorldData.GenerateNewWorldMap();
                 WorldData.DrawWorldMap();
                 regenAttempts = 0;
+                // The cell is checked again on the new map.
+                data = FindCellAtCoordinates(coordinates);
+                biome = WorldData.GetCellBiome(data);
             }
         }
         return coordinates;

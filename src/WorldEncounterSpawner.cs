@@ -66,7 +66,8 @@ public class WorldEncounterSpawner:MonoBehaviour
         List<Vector2Int> pointList = _getCirclePoints(center, new Vector2Int(x, y));
 
         // Stops after the octant boundary is crossed, so the last mirrored step may sit one cell
-        // past the diagonal.
+        // past the diagonal. The updates are 4 * (x - y) + 10 and 4 * x + 6 on the previous point,
+        // written here with x and y already stepped.
         while (y >= x)
         {
             x++;
@@ -74,11 +75,11 @@ public class WorldEncounterSpawner:MonoBehaviour
             if (d > 0)
             {
                 y--;
-                d = d + (7 * (x - y)) + 10;
+                d = d + (4 * (x - y)) + 2;
             }
             else
             {
-                d = d + (4 * x) + 6;
+                d = d + (4 * x) + 2;
             }
 
             List<Vector2Int> newPointList = _getCirclePoints(center, new Vector2Int(x, y));

@@ -52,11 +52,11 @@ public class WorldFactory : MonoBehaviour
 
         if(absFloat - absFloor >= 0.5f)
         {
-            return Mathf.CeilToInt(f);
+            return (int)Mathf.Sign(f) * Mathf.CeilToInt(absFloat);
         }
         else
         {
-            return Mathf.FloorToInt(f);
+            return (int)Mathf.Sign(f) * (int)absFloor;
         }
     }
 

@@ -71,7 +71,8 @@ public class WorldInputControl : MonoBehaviour
 
         // Get inputs
         CollectInputs();
-        ProcessCommandQueue();
+        // A menu opened by a key this frame has disabled input, so the queue waits for it.
+        if (enabled) ProcessCommandQueue();
     }
 
     private void CollectInputs()
@@ -86,6 +87,7 @@ public class WorldInputControl : MonoBehaviour
             // Disabling this component stops all input polling until the menu re-enables it; the
             // queue is kept, so moves pressed earlier still run afterwards.
             this.enabled = false;
+            return;
         }
 
         // Clearing returns at once, so no other key pressed in the same frame is queued or

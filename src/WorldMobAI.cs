@@ -230,7 +230,7 @@ public class WorldMobAI : MonoBehaviour
     private Vector2Int _getNextTileOnPath(Vector2Int origin, Vector2Int destination)
     {
         var nextTarget = -1f;
-        var nextBoardCoords = Vector2Int.zero;
+        var nextBoardCoords = origin;
 
         var surroundingCoords = GameBoard.CalcSurroundingHexCoords(origin);
         // Explore origin's neighbors
@@ -255,7 +255,8 @@ public class WorldMobAI : MonoBehaviour
             var tileCost = testCellData?.MoveCost() ?? -1f;
             distanceFromTarget += tileCost;
             // Score is straight-line distance plus tile move cost; -1 marks that no walkable
-            // neighbour has been found yet. With none found, Vector2Int.zero is returned.
+            // neighbour has been found yet. With none found, the origin is returned, so the walk
+            // stays put and its path is discarded.
             if ((nextTarget == -1f) || (distanceFromTarget < nextTarget))
             {
                 // This is now the closest spot.
@@ -318,9 +319,9 @@ public class WorldMobAI : MonoBehaviour
     {
         var playerLocation = _getPlayerLocation();
         var mobLocation = WorldData.GetBoardCoordOfObj(transform);
-        // Adjacency is tested with Euclidean distance 1, so diagonal neighbours whose offset is
-        // (1,1) in board coordinates, about 1.41 apart, do not count.
-        return Vector2Int.Distance(playerLocation, mobLocation) <= 1;
+        // Adjacency is the mob's own cell or one of its six hex neighbours, including the
+        // diagonal ones whose offset is (1,1) in board coordinates, about 1.41 apart.
+        return playerLocation == mobLocation || GameBoard.CalcSurroundingHexCoords(mobLocation).Contains(playerLocation);
     }
 
     private Vector2Int _getPlayerLocation()

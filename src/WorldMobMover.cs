@@ -83,6 +83,7 @@ public class WorldMobMover : MonoBehaviour
         if (!WorldData.IsCellGenerated(candidateCoords))
         {
             // Hex is not generated, probably would have to walk through it, can't go there.
+            _myTargetTile = originCoords;
             _isMoving = false;
             WorldInitiative.EndTurn(false);
             return false;
@@ -92,6 +93,7 @@ public class WorldMobMover : MonoBehaviour
         if (!cell.IsWalkable())
         {
             // Cell is impassible, don't move there
+            _myTargetTile = originCoords;
             _isMoving = false;
             WorldInitiative.EndTurn(false);
             return false;
@@ -144,6 +146,7 @@ public class WorldMobMover : MonoBehaviour
         if (!WorldData.IsCellGenerated(candidateCoords))
         {
             // Hex is not generated, probably would have to walk through it, can't go there.
+            _myTargetTile = originCoords;
             _isMoving = false;
             WorldInitiative.EndTurn(false);
             return false;
@@ -153,6 +156,7 @@ public class WorldMobMover : MonoBehaviour
         if (!cell.IsWalkable())
         {
             // Cell is impassible, don't move there
+            _myTargetTile = originCoords;
             _isMoving = false;
             WorldInitiative.EndTurn(false);
             return false;
@@ -187,16 +191,17 @@ public class WorldMobMover : MonoBehaviour
 
         var originCoords = CurrentBoardCoord;
         var candidateCoords = WorldPlayerMover.GetAdjacentHexCoordinates(originCoords, direction);
-        // The target tile is changed even though this only checks, so GetMapPosition reports the
-        // candidate until a move resets it.
+        // The target tile is set for the occupancy check, which counts this mob once on it, and put
+        // back before returning, since this only checks.
         _myTargetTile = candidateCoords;
 
-        if (_isTargetSpaceOccupied(candidateCoords))
+        if (_isTargetSpaceOccupied(candidateCoords, false))
         {
             // Hex is occupied, can't move there.
             _myTargetTile = originCoords;
             return false;
         }
+        _myTargetTile = originCoords;
 
         if (!WorldData.IsCellGenerated(candidateCoords))
         {
@@ -244,7 +249,7 @@ public class WorldMobMover : MonoBehaviour
         }
     }
 
-    private bool _isTargetSpaceOccupied(Vector2Int target)
+    private bool _isTargetSpaceOccupied(Vector2Int target, bool isAttacking = true)
     {
         var siblings = transform.parent;
         var count = 0;
@@ -275,6 +280,10 @@ public class WorldMobMover : MonoBehaviour
                 if (pcMover.GetMapPosition() != target)
                 {
                     continue;
+                }
+                if (!isAttacking)
+                {
+                    return true;
                 }
                 // Moving into the player counts as occupied and also starts combat right away.
                 recorder.Record(LogLevel.Combat, gameObject.name + " attacks pc!");

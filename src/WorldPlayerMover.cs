@@ -311,6 +311,7 @@ public class WorldPlayerMover : MonoBehaviour
             _startMarker,
             _destination,
             fractionOfJourney);
+        FovControl.transform.position = transform.position;
         
         // Vector3.Lerp clamps the fraction at 1, so the party lands exactly on the destination and
         // the turn ends only then.
@@ -320,8 +321,6 @@ public class WorldPlayerMover : MonoBehaviour
             WorldInitiative.EndTurn(false);
             return;
         }
-
-        FovControl.transform.position = transform.position;
     }
 
     private void _doNudge()

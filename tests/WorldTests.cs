@@ -45,6 +45,29 @@ public class WorldTests
     }
 
     [Fact]
+    public void APointJustBeforeAChunksFirstCellIsFoundOnThatCell()
+    {
+        using var game = new Game();
+        Vector3 first = _world.GetWorldPosOfTile(Vector2Int.zero);
+
+        Assert.Equal(Vector2Int.zero, _world.GetBoardCoordsFromWorldPos(first - new Vector3(0.1f, 0.1f, 0)));
+    }
+
+    [Fact]
+    public void EveryCellOfTheSpawnRingLiesOnItsRadius()
+    {
+        Assert.All(WorldEncounterSpawner.BresenhamsCircle(Vector2Int.zero, 7), c => Assert.Equal(7, Mathf.RoundToInt(Vector2Int.Distance(Vector2Int.zero, c))));
+    }
+
+    [Theory]
+    [InlineData(-2.5f, -3)]
+    [InlineData(-2.3f, -2)]
+    public void RoundingTakesHalvesAwayFromZeroAlsoBelowZero(float value, int expected)
+    {
+        Assert.Equal(expected, WorldFactory.RoundToInt(value));
+    }
+
+    [Fact]
     public void PlayerMoveChunkGenerationMakesOnlyTheMissingChunksOfTheBlockAroundThePlayer()
     {
         var board = new GameBoard();
@@ -121,19 +144,39 @@ public class WorldTests
         Assert.DoesNotContain(group.name[0], Program.DrawView());
     }
 
-    [Fact]
-    public void AGroupNextToThePartyAttacksOnItsTurnAndTheCombatArenaOpens()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AGroupNextToThePartyAttacksOnItsTurnAndTheCombatArenaOpens(bool diagonal)
     {
         using var game = new Game();
         WorldPlayerMover party = _onPlains(game);
-        Vector2Int north = new Vector2Int(party.CurrentBoardCoord.x + 1, party.CurrentBoardCoord.y);
-        _spawner.SpawnSerializedEncoutner(new EncounterSaveData { BoardCoord = north, EncounterName = "Goblins", WorldPosition = _world.GetWorldPosOfTile(north) });
+        // A diagonal neighbour differs by one on both board axes, about 1.41 away.
+        Vector2Int next = GameBoard.CalcSurroundingHexCoords(party.CurrentBoardCoord).First(c => (c.x != party.CurrentBoardCoord.x && c.y != party.CurrentBoardCoord.y) == diagonal);
+        _spawner.SpawnSerializedEncoutner(new EncounterSaveData { BoardCoord = next, EncounterName = "Goblins", WorldPosition = _world.GetWorldPosOfTile(next) });
 
         game.Play("Keypad5");
 
         Assert.Contains("Goblins attacks!", Game.Messages);
         Assert.True(Game.Find<CombatHexGridFactory>("CombatGrid").gameObject.activeInHierarchy);
         Assert.False(Game.Find<Transform>("World").gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void AGroupBoxedInBySeaNearThePartyStaysOnItsCellAndReportsIt()
+    {
+        // With this seed the party starts within a short walk of board (0, 0).
+        using var game = new Game(6);
+        WorldPlayerMover party = _onPlains(game);
+        Vector2Int cell = new Vector2Int(party.CurrentBoardCoord.x + 3, party.CurrentBoardCoord.y);
+        GameBoard.CalcSurroundingHexCoords(cell).ForEach(c => _pave(c, 0.1f));
+        _spawner.SpawnSerializedEncoutner(new EncounterSaveData { BoardCoord = cell, EncounterName = "Goblins", WorldPosition = _world.GetWorldPosOfTile(cell) });
+        WorldMobMover group = Game.Find<WorldMobMover>("Goblins");
+
+        game.Play("Keypad5", "Keypad5", "Keypad5");
+
+        Assert.Equal(cell, group.CurrentBoardCoord);
+        Assert.Equal(cell, group.GetMapPosition());
     }
 
     private static WorldFactory _world => Game.Find<WorldFactory>("WorldGrid");
