@@ -21,9 +21,10 @@ public class CameraShake : MonoBehaviour
 	[ContextMenu("Shake")]
 	public void Shake()
 	{
-		// Shakes around the position at call time; calling again mid-shake re-bases on the
-		// jittered spot.
-		_originalPos = transform.localPosition;
+		// Shakes around the position at call time; calling again mid-shake keeps that rest point
+		// rather than the jittered spot.
+		if (!_isShake)
+			_originalPos = transform.localPosition;
 		_shakeDuration = 1f;
 		_isShake = true;
 	}

@@ -104,9 +104,9 @@ public class GameSave : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns false and leaves the world untouched when the file is missing, lacks any of its four
-    /// top-level sections, or has a different major or minor version. Every exit, success or
-    /// failure, closes the load UI.
+    /// Returns false and leaves the world untouched when the file is missing, unreadable, lacks any
+    /// of its four top-level sections or a listed member's character file, or has a different major
+    /// or minor version. Every exit, success or failure, closes the load UI.
     /// </summary>
     public bool Load(string saveFileName, GameObject pleaseWaitBox = null)
     {
@@ -125,12 +125,22 @@ public class GameSave : MonoBehaviour
 			return false;
 		}
 		var fileData = System.IO.File.ReadAllText(worldFilePath);
-		WorldSave saveData = Newtonsoft.Json.JsonConvert.DeserializeObject<WorldSave>(fileData);
-		_worldSaveData = saveData;
+		WorldSave saveData = null;
+		try
+		{
+			saveData = Newtonsoft.Json.JsonConvert.DeserializeObject<WorldSave>(fileData);
+		}
+		catch (Newtonsoft.Json.JsonException)
+		{
+			// A malformed file gives no data, as an empty one does, and is refused as corrupt below.
+		}
+		_worldSaveData = saveData ?? new WorldSave();
 
-        // A null section means the file deserialized but is incomplete. Continuing would throw
-        // partway through rebuilding the scene.
-        if (_worldSaveData.ReleaseVersion == null || _worldSaveData.Homeworld == null || _worldSaveData.Party == null || _worldSaveData.EncounterList == null)
+        // A null section means the file deserialized but is incomplete, and a listed member
+        // without its character file cannot be rebuilt. Continuing would throw partway through
+        // rebuilding the scene.
+        if (_worldSaveData.ReleaseVersion == null || _worldSaveData.Homeworld == null || _worldSaveData.Party == null || _worldSaveData.EncounterList == null
+            || _worldSaveData.Party.PartyMemberIdList.Exists(id => !System.IO.File.Exists("saves/" + saveFileName + "/characters/" + id + ".json")))
         {
             history.Record("<color=red>Load failed!</color> The save file is corrupt.");
             _CloseLoad(pleaseWaitBox);
@@ -205,7 +215,11 @@ public class GameSave : MonoBehaviour
         WorldInitiative.Initialize();
         foreach (Transform mob in WorldMobList)
         {
-            WorldInitiative.Enqueue(mob.gameObject);
+            // Old encounter mobs are hidden and wait for their Destroy; they take no turns.
+            if (mob.gameObject.activeSelf)
+            {
+                WorldInitiative.Enqueue(mob.gameObject);
+            }
         }
 
         WorldInitiative.RunNextTurn();

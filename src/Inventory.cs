@@ -169,6 +169,8 @@ public class Inventory : MonoBehaviour {
 	}
 	
 	public void EquipItemFromPack(string itemName) {
+		// The slots as they were, indexed by InventorySlot, so the item replaced goes to the pack.
+		Aspect[] old_slots = { null, MainHandSlot, OffHandSlot, ArmorSlot };
 		Aspect item_to_remove = null;
 		foreach (Aspect in_pack in _packList) {
 			if (in_pack.Name == itemName) {
@@ -179,8 +181,11 @@ public class Inventory : MonoBehaviour {
 		}
 		// The removal waits until after the loop because the list cannot change while it is being
 		// enumerated.
-		if (item_to_remove != null)
+		if (item_to_remove != null) {
 			_packList.Remove(item_to_remove);
+			if (old_slots[(int)item_to_remove.GetSlotValue()] != null)
+				_packList.Add(old_slots[(int)item_to_remove.GetSlotValue()]);
+		}
 	}
 	
 	public bool UnequipItem(InventorySlot slot) {

@@ -65,7 +65,8 @@ public class MessageDisplayControl : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.Return))
         {
-            if (OnAcceptPressed == null)
+            // A serialized event is never null, so one with no calls set counts as none.
+            if (OnAcceptPressed == null || OnAcceptPressed.GetPersistentEventCount() == 0)
             {
                 _activateLastInputController();
                 this.gameObject.SetActive(false);                

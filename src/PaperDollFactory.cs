@@ -283,6 +283,12 @@ public class PaperDollFactory : MonoBehaviour
         }
 
         Sprite copiedSprite = CopySprite(_sourceSprite);
+        // The last build is released with its texture, but never the template it was copied from.
+        if (Preview.sprite != _sourceSprite)
+        {
+            Destroy(Preview.sprite.texture);
+            Destroy(Preview.sprite);
+        }
         Preview.sprite = copiedSprite;
 
         // Layers are drawn in order and later ones cover earlier ones. Armour covers the head,
@@ -313,11 +319,15 @@ public class PaperDollFactory : MonoBehaviour
         // The factor 4 is a scale multiplier, not a percentage. A 32-pixel-wide template becomes
         // 128 pixels wide.
         Sprite resized = _resize(Preview.sprite.texture, _sourceSprite, 4);
+        Destroy(copiedSprite.texture);
+        Destroy(copiedSprite);
         Preview.sprite = resized;
 
         // The shadow is built from the upscaled texture, so the five blur passes are measured in
         // enlarged pixels.
         Sprite withShadow = _applyShadow(Preview.sprite.texture, Preview.sprite, Color.black);
+        Destroy(resized.texture);
+        Destroy(resized);
         Preview.sprite = withShadow;
 
 
@@ -357,6 +367,7 @@ public class PaperDollFactory : MonoBehaviour
         _changeAllColors(applyParts);
 
         _applyTexture(destination, applyParts);
+        Destroy(applyParts);
     }
 
     /// <summary>
@@ -369,6 +380,7 @@ public class PaperDollFactory : MonoBehaviour
         _changeAllColors(skin);
 
         _applyTexture(destination, skin);
+        Destroy(skin);
 
         if (HeadIndex >= HeadList.Count)
         {
@@ -379,8 +391,11 @@ public class PaperDollFactory : MonoBehaviour
             return;
         }
 
-        Texture2D applyParts = HeadList[HeadIndex].SpriteRef.texture;
+        Texture2D applyParts = Object.Instantiate(HeadList[HeadIndex].SpriteRef.texture);
+        _changeAllColors(applyParts);
+
         _applyTexture(destination, applyParts);
+        Destroy(applyParts);
     }
 
     /// <summary>
@@ -402,6 +417,7 @@ public class PaperDollFactory : MonoBehaviour
         _changeAllColors(applyParts);
 
         _applyTexture(destination, applyParts);
+        Destroy(applyParts);
     }
 
     /// <summary>
@@ -436,6 +452,7 @@ public class PaperDollFactory : MonoBehaviour
         // is forced to full alpha.
         _applyBeardOverlay(applyParts);
         _applyTexture(destination, applyParts);
+        Destroy(applyParts);
     }
 
     /// <summary>
@@ -485,6 +502,7 @@ public class PaperDollFactory : MonoBehaviour
         _changeAllColors(applyParts);
 
         _applyTexture(destination, applyParts);
+        Destroy(applyParts);
     }
 
     /// <summary>
@@ -553,6 +571,7 @@ public class PaperDollFactory : MonoBehaviour
             _changeAllColors(applyParts);
 
             _applyTexture(destination, applyParts);
+            Destroy(applyParts);
         }
         if (OffHandIndex != -1)
         {
@@ -560,6 +579,7 @@ public class PaperDollFactory : MonoBehaviour
             _changeAllColors(applyParts2);
 
             _applyTexture(destination, applyParts2);
+            Destroy(applyParts2);
         }
     }
     /// <summary>
@@ -578,6 +598,7 @@ public class PaperDollFactory : MonoBehaviour
             _changeAllColors(applyParts);
 
             _applyTexture(destination, applyParts);
+            Destroy(applyParts);
             MainHandIndex = _getMainHandIndex(MainItemIndex);
         }
 
@@ -591,6 +612,7 @@ public class PaperDollFactory : MonoBehaviour
             _changeAllColors(applyParts);
 
             _applyTexture(destination, applyParts);
+            Destroy(applyParts);
             OffHandIndex = _getOffHandIndex(OffItemIndex);
         }
     }
@@ -698,6 +720,8 @@ public class PaperDollFactory : MonoBehaviour
         Texture2D shader = _alphaMask(Preview.sprite.texture, background);
 
         _multiplyLayerMerge(destination, shader);
+        Destroy(background);
+        Destroy(shader);
     }
 
     /// <summary>
@@ -909,6 +933,7 @@ public class PaperDollFactory : MonoBehaviour
                 canvas.SetPixel(i, j, averageColor);
             }
         }
+        Destroy(baseImage);
 
 
         _blur(canvas, octave - 1);

@@ -450,17 +450,14 @@ public class AspectFactory : MonoBehaviour
   public static List<Aspect> ChooseBalancedStartingAspectList()
   {
     Aspect postive1 = ChoosePositiveStartingAspect();
-    Aspect postive2 = ChoosePositiveStartingAspect();
+    Aspect postive2 = ChoosePositiveStartingAspect(postive1);
     Aspect negative1 = ChooseNegativeStartingAspect();
 
     List<Aspect> aspectList = new List<Aspect>();
-    // The list holds three copies of the first positive and two of the second; negative1 is drawn
-    // but not added.
+    // Two different positives and one negative.
     aspectList.Add(postive1);
-    aspectList.Add(postive1.Copy());
-    aspectList.Add(postive1.Copy());
     aspectList.Add(postive2);
-    aspectList.Add(postive2.Copy());
+    aspectList.Add(negative1);
 
     return aspectList;
   }

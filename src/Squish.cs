@@ -85,7 +85,7 @@ public class Squish : MonoBehaviour
         }
         curScale.x = Mathf.Lerp(curScale.x, 1f, SquishSpeed);
         curScale.y = 1f / curScale.x;
-        if ((1 - curScale.y) < 0.002f)
+        if (Mathf.Abs(1 - curScale.y) < 0.002f)
         {
             curScale.y = 1f;
         }

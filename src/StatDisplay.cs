@@ -55,7 +55,7 @@ public class StatDisplay : MonoBehaviour
 
         statblock += $"<color={color}>Level:</color> {level}\n";
         statblock += $"{hp}\n";
-        statblock += $"<color={color}>Hit Die:</color> D{stats.HdSize}+" + $"{flatHpMod}\n";
+        statblock += $"<color={color}>Hit Die:</color> D{stats.HdSize}" + (flatHpMod < 0 ? "" : "+") + $"{flatHpMod}\n";
         statblock += $"{ac}\n";
         statblock += $"<color={color}>Initiative Modifier:</color> {initMod}\n";
         statblock += $"<color={color}>Melee Modifier:</color> {meleeBaseMod}\n";

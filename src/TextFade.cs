@@ -12,8 +12,8 @@ public class TextFade : MonoBehaviour
     public EaseType Type = EaseType.In;
 
     /// <summary>
-    /// One clock is shared by all child texts, so several children fade in step, but each advances
-    /// it once per frame, speeding the fade.
+    /// One clock is shared by all child texts and advances once per frame, so several children
+    /// fade in step.
     /// </summary>
     private float _time;
 
@@ -74,6 +74,8 @@ public class TextFade : MonoBehaviour
 
     private void _updateFade()
     {
+        // At Speed 0.1 the clock takes about ten seconds to reach 1, when the text is fully clear.
+        this._time += Time.deltaTime * Speed;
         foreach (Transform child in this.transform)
         {
             Text childText = child.GetComponent<Text>();
@@ -98,9 +100,6 @@ public class TextFade : MonoBehaviour
         // next ShowColor starts from a clean curve.
         if (textObj.color.a > Threshold)
         {
-            // At Speed 0.1 the clock takes about ten seconds to reach 1, when the text is fully
-            // clear.
-            this._time += Time.deltaTime * Speed;
             newAlphaValue = Mathf.Lerp(1.0f, 0f, Ease(this._time, this.Type));
         }
         else

@@ -19,6 +19,7 @@ namespace UnityEngine.Events
     {
         [SerializeField] private List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => _listeners.Add(call);
+        public int GetPersistentEventCount() => _listeners.Count;
         public void Invoke() => _listeners.ToArray().ToList().ForEach(call => call());
     }
 

@@ -135,6 +135,8 @@ public class CharacterTests
         game.Play("slide HairSlider 1");
         Assert.Equal(1, doll.HairIndex);
         Assert.NotSame(shown, doll.Preview.sprite);
+        // The replaced build is released with its texture.
+        Assert.True(shown == null && shown.texture == null);
         shown = doll.Preview.sprite;
         game.Play("click Randomize");
         Assert.NotSame(shown, doll.Preview.sprite);
@@ -160,6 +162,27 @@ public class CharacterTests
         GameObject hero = game.Party.transform.GetChild(0).gameObject;
         Assert.Equal("Hero", hero.name);
         Assert.Equal(2, hero.GetComponent<CombatStats>().AspectList.Single(a => a.Name == "Brawler").GetIntValue("Melee"));
+    }
+
+    [Fact]
+    public void AFaceIsRecolouredAsTheBareHeadUnderItIs()
+    {
+        using var game = new Game(1);
+        game.Play("A");
+        PaperDollFactory doll = Game.Find<PaperDollFactory>("DollDesigner");
+        // Each part keeps its key colours in row 17: paint the skin key on the bare head and on face 1.
+        Color key = new Color(1, 0, 1);
+        foreach ((Texture2D art, int y) in new[] { (doll.HeadList[0].SpriteRef.texture, 12), (doll.HeadList[1].SpriteRef.texture, 10) })
+        {
+            art.SetPixel(0, 17, key);
+            art.SetPixel(10, y, key);
+        }
+
+        game.Play("slide HeadSlider 0", "slide HeadSlider 1");
+
+        // The preview is four times the size, so (10, 10) and (10, 12) show at (41, 41) and (41, 49).
+        Texture2D shown = doll.Preview.sprite.texture;
+        Assert.True(shown.GetPixel(41, 41) == shown.GetPixel(41, 49));
     }
 
     [Fact]
@@ -241,19 +264,23 @@ public class CharacterTests
     }
 
     [Fact]
-    public void EquipItemFromPackEquipsOnlyAnEquippableItemOfThatName()
+    public void EquipItemFromPackEquipsOnlyAnEquippableItemOfThatNameAndPacksTheOneItReplaces()
     {
         Inventory inventory = _inventory();
+        inventory.EquipItem(AspectFactory.CreateLeatherArmor());
         inventory.AddToInventory(AspectFactory.Hearty());
         inventory.AddToInventory(AspectFactory.CreateShield());
+        inventory.AddToInventory(AspectFactory.CreateChainMail());
 
         inventory.EquipItemFromPack("Longsword");
         inventory.EquipItemFromPack("Hearty");
         inventory.EquipItemFromPack("Shield");
+        inventory.EquipItemFromPack("Chain Mail");
 
         Assert.Equal("Shield", inventory.OffHandSlot.Name);
+        Assert.Equal("Chain Mail", inventory.ArmorSlot.Name);
         Assert.Null(inventory.MainHandSlot);
-        Assert.Equal(new[] { "Hearty" }, inventory.PackList.Select(a => a.Name));
+        Assert.Equal(new[] { "Hearty", "Leather Armor" }, inventory.PackList.Select(a => a.Name));
     }
 
     [Fact]
@@ -276,6 +303,18 @@ public class CharacterTests
 
         Assert.DoesNotContain("Evasive", drawn);
         Assert.Equal(5, drawn.Distinct().Count());
+    }
+
+    [Fact]
+    public void ABalancedStartingListHoldsTwoDifferentPositivesAndANegative()
+    {
+        UnityEngine.Random.InitState(3);
+        for (int i = 0; i < 30; i++)
+        {
+            List<Aspect> drawn = AspectFactory.ChooseBalancedStartingAspectList();
+            Assert.Equal(new[] { 1, 1, -1 }, drawn.Select(a => Math.Sign((int)a.Data.Properties().First().Value)));
+            Assert.NotEqual(drawn[0].Name, drawn[1].Name);
+        }
     }
 
     [Fact]

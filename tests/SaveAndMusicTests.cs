@@ -98,6 +98,19 @@ public class SaveAndMusicTests : IDisposable
     }
 
     [Fact]
+    public void TheMessageLinesFadeOutTogetherOverAboutTenSeconds()
+    {
+        using var game = new Game(1);
+        game.NewGame("Hero");
+        Text[] lines = { Game.Find<Text>("Message0"), Game.Find<Text>("Message1"), Game.Find<Text>("Message2") };
+        game.Play("F5");
+        game.Frames(5 * 60);
+        Assert.All(lines, line => Assert.InRange(line.color.a, 0.6f, 0.8f));
+        game.Frames(6 * 60);
+        Assert.All(lines, line => Assert.Equal(0f, line.color.a));
+    }
+
+    [Fact]
     public void AfterAQuickLoadThePartyTakesItsTurnsAgain()
     {
         using var game = new Game(1);
