@@ -58,6 +58,7 @@ public class BeatCalculator : MonoBehaviour
 
         // Get the time that has passed since the lat tick
         float thisTick = Time.time - _timeOfLastBeat;
+        _timeOfLastBeat = Time.time;
 
         // Divide by 2 for the half and work backwards
         _halfDuration = thisTick * 0.5f;

@@ -347,8 +347,8 @@ public class MatrixSequencer : MonoBehaviour
                 int leftX = line[i].x + 1;
                 int rightX = line[i].x - 1;
                 int y = line[i].y;
-                SequencerEement right = Matrix[y][leftX];
-                SequencerEement left = Matrix[y][rightX];
+                SequencerEement right = Matrix[leftX][y];
+                SequencerEement left = Matrix[rightX][y];
                 if ((right.IsOn || left.IsOn) && value)
                 {
                     continue;

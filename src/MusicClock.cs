@@ -60,6 +60,12 @@ public class MusicClock : MonoBehaviour
         _manageIndicator();
     }
 
+    // A relaying clock leaves its control clock when destroyed
+    void OnDestroy()
+    {
+        StopClock();
+    }
+
     /// <summary>
     /// With a control clock set, ticks are relayed from its TickEvent; otherwise the first tick
     /// fires immediately and the countdown starts.
@@ -69,8 +75,8 @@ public class MusicClock : MonoBehaviour
         _isRunning = true;
         if(this.ClockControl != null)
         {
-            // Each call adds another listener, so calling StartClock twice doubles the relayed
-            // ticks.
+            // Removing first keeps a single listener however often the clock is started.
+            ClockControl.TickEvent.RemoveListener(_announceTick);
             ClockControl.TickEvent.AddListener(_announceTick);
             return;
         }
@@ -80,6 +86,10 @@ public class MusicClock : MonoBehaviour
     public void StopClock() 
     {
         _isRunning = false;
+        if (this.ClockControl != null)
+        {
+            ClockControl.TickEvent.RemoveListener(_announceTick);
+        }
     }
 
     [UnityEngine.ContextMenu("Do Tick")]
@@ -113,14 +123,15 @@ public class MusicClock : MonoBehaviour
         // Clock is iff no clock control set and is ready to fire
         if (_isNextTrigger())
         {
-            // Tick first, then reset the countdown; the leftover negative time is discarded, so
-            // each beat can run up to a frame late.
+            // Tick first, then start the next countdown from the leftover negative time, and let
+            // this frame's time count toward it, so late frames do not slow the tempo.
+            float overshoot = _timeRemaining;
             _announceTick();
             _setNextTimeout();
-            return;
+            _timeRemaining += overshoot;
         }
 
-        // Next beat is not ready, no autonomous output
+        // Count down toward the next beat
         _advanceClock();
     }
 

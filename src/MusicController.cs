@@ -202,13 +202,15 @@ public class MusicController : MonoBehaviour
     }
 
     /// <summary>
-    /// Polls the menu, first song, combat intro and victory progressions; each acts only in its own
-    /// states.
+    /// Polls the menu, first song, intermission, random song, combat intro and victory
+    /// progressions; each acts only in its own states.
     /// </summary>
     private void _handleState()
     {
         _startNewMenuMusicProgression();
         _firstGameMusicProgression();
+        _intermissionProgression();
+        _randomSongProgression();
         _combatStartProgression();
         _combatWinProgression();
     }
@@ -458,14 +460,12 @@ public class MusicController : MonoBehaviour
     }
 
     /// <summary>
-    /// Checked every frame, but only acts from InitialState or SilenceBetweenSongs, so it runs once
-    /// per entry.
+    /// Checked every frame, but only acts from InitialState, so it runs once per entry.
     /// </summary>
     private void _startNewMenuMusicProgression()
     {
         // Only in valid states (and single shot step into title music)
-        if (!(State == MusicControlState.InitialState ||
-            State == MusicControlState.SilenceBetweenSongs))
+        if (State != MusicControlState.InitialState)
         {
             return;
         }

@@ -25,6 +25,7 @@ public class MusicModuleDelay : MonoBehaviour
     /// </summary>
     private bool _isWaiting = false;
     private bool _isRunning = false;
+    private bool _isStopped = false;
 
     // Start is called before the first frame update
     void Start()
@@ -49,11 +50,13 @@ public class MusicModuleDelay : MonoBehaviour
     public void StartWait()
     {
         _isWaiting = true;
+        _isStopped = false;
     }
 
     public void StopBeatCount()
     {
         _isWaiting = false;
+        _isStopped = true;
     }
 
     // Event Handlers
@@ -85,7 +88,7 @@ public class MusicModuleDelay : MonoBehaviour
             _disableObjectList();
             _numBeatsWaited = 0;
             // Switching back to waiting repeats the delay and duration cycle until StopBeatCount.
-            _isWaiting = true;
+            _isWaiting = !_isStopped;
             _isRunning = false;
             return;
         }

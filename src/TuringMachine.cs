@@ -44,8 +44,8 @@ public class TuringMachine : MonoBehaviour
     public List<NaturalNotes> NoteList = new List<NaturalNotes>();
 
     /// <summary>
-    /// Also sets the length of the beat, frequency and note lists; _fillInFrequencyList raises it
-    /// to at least 2.
+    /// Also sets the length of the beat, frequency and note lists; each tick and
+    /// _fillInFrequencyList raise it to at least 2.
     /// </summary>
     public int MeasureLength = 12;
 
@@ -67,6 +67,14 @@ public class TuringMachine : MonoBehaviour
     void Update()
     {
         
+    }
+
+    void OnDestroy()
+    {
+        if (this.ClockIn != null)
+        {
+            this.ClockIn.TickEvent.RemoveListener(_onTick);
+        }
     }
 
     // Utility static methods
@@ -187,6 +195,9 @@ public class TuringMachine : MonoBehaviour
     // Private Event Handlers
     private void _onTick()
     {
+        // The trims below would empty the lists before _fillInFrequencyList could raise the length.
+        MeasureLength = Mathf.Max(2, MeasureLength);
+
         // Trimming, refilling, then pulsing keeps BeatList[0] valid when MeasureLength changes
         // between songs.
         _trimBeatList();
@@ -337,9 +348,7 @@ public class TuringMachine : MonoBehaviour
             else
             {
                 // random walk previosu note to get next one
-                int prevIndex = i - 1;
-                // prevIndex is relative to this batch but indexes NoteList from the start, so it
-                // matches only when both lists begin empty.
+                int prevIndex = NoteList.Count - 1;
                 note = _selectStepNote(NoteList[prevIndex]);
             }
             NoteList.Add(note);

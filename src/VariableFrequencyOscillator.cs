@@ -234,9 +234,10 @@ public class VariableFrequencyOscillator : MonoBehaviour
             signal = -lowerBound;
             for (int j = 0; j < samples && i < data.Length; j++)
             {
+                // One step per frame; every channel of the frame gets the same sample.
+                signal += slope;
                 for (int k = 0; k < channels; k++)
                 {
-                    signal += slope;
                     data[i] = signal;
 
                     i++;

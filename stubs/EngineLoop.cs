@@ -108,6 +108,7 @@ namespace UnityEngine
                 else if (obj is Component c)
                 {
                     (c as MonoBehaviour)?.Deactivate();
+                    (c as MonoBehaviour)?.SendDestroy();
                     c.gameObject.Components.Remove(c);
                     c.Destroyed = true;
                 }
@@ -119,6 +120,7 @@ namespace UnityEngine
         private static void _destroyNow(GameObject go)
         {
             foreach (MonoBehaviour mb in go.Behaviours()) mb.Deactivate();
+            foreach (MonoBehaviour mb in go.Behaviours()) mb.SendDestroy();
             foreach (Transform t in go.transform.GetComponentsInChildrenAndSelf())
             {
                 t.gameObject.Destroyed = true;

@@ -20,6 +20,7 @@ namespace UnityEngine.Events
         [SerializeField] private List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => _listeners.Add(call);
         public int GetPersistentEventCount() => _listeners.Count;
+        public void RemoveListener(UnityAction call) => _listeners.RemoveAll(call.Equals);
         public void Invoke() => _listeners.ToArray().ToList().ForEach(call => call());
     }
 

@@ -200,15 +200,49 @@ public class SaveAndMusicTests : IDisposable
     }
 
     [Fact]
-    public void MenuMusicSoundsFromTheStart()
+    public void MenuMusicSoundsFromTheStartInTimeWithNoNeighbouringNotesInAChord()
     {
         float loudest = 0;
+        var ticks = new List<float>();
         using var game = new Game(1);
+        MusicController music = Game.Find<MusicController>("Music");
+        music.MasterClock.TickEvent.AddListener(() => ticks.Add(Time.time));
+        music.MatrixSynth.DrawMatrix = true;
         game.Frames(120);
         EngineLoop.AudioOut = (samples, channels) => loudest = Math.Max(loudest, samples.Max(Math.Abs));
         game.Frames(60);
-        Assert.Equal(MusicControlState.PlayingStartMenuMusic, Game.Find<MusicController>("Music").State);
+        Assert.Equal(MusicControlState.PlayingStartMenuMusic, music.State);
         Assert.True(loudest > 0.1f, "loudest sample " + loudest);
+
+        // The sequencer draws no note beside another in its chord, but for the unchecked edge rows.
+        string[] rows = music.MatrixSynth.MatrixVisualizer.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        for (int row = 1; row < 14; row++)
+        {
+            Assert.DoesNotContain(Enumerable.Range(0, 16), step => "■●".Contains(rows[row][step]) && "■●".Contains(rows[row + 1][step]));
+        }
+        // Ten beats at 60 a minute take ten seconds, within the rounding of a frame.
+        game.Frames(10 * 60);
+        Assert.InRange(ticks[10] - ticks[0], 10 - 2 * Game.FrameSeconds, 10 + 2 * Game.FrameSeconds);
+    }
+
+    [Fact]
+    public void ARestEndsInSilenceAndTheIntermissionLeadsIntoARandomSongThatBuildsUp()
+    {
+        using var game = new Game(14);
+        MusicController music = Game.Find<MusicController>("Music");
+        game.NewGame("Hero");
+        Game.Find<ModeSwitcher>("GameManager").EncounterChance = 0;
+        game.Play("R");
+        Assert.Equal(MusicControlState.PlayingRestMusic, music.State);
+        game.Frames(12 * 60 + 5);
+        Assert.Equal(MusicControlState.SilenceBetweenSongs, music.State);
+
+        // Sixty beats at 60 a minute, after the rest's last beat of 1.5 seconds.
+        game.Frames(61 * 60 + 30);
+        Assert.Equal(MusicControlState.PlayingRandomSong, music.State);
+        // A second component joins after two measures.
+        game.Frames((2 * music.BeatRandomizer.MeasureLength + 1) * 3600 / music.MasterClock.BPM);
+        Assert.Equal(MusicControlState.PlayingRandomSongSecondComp, music.State);
     }
 
     [Fact]
@@ -225,8 +259,14 @@ public class SaveAndMusicTests : IDisposable
         Assert.Equal(MusicControlState.PlayingCombatIntro, music.State);
         game.Frames(60);
         Assert.Equal(MusicControlState.PlayingCombatIntro, music.State);
-        game.Frames(70);
+        for (int frame = 0; frame < 70 && music.State == MusicControlState.PlayingCombatIntro; frame++)
+        {
+            game.Frames(1);
+        }
         Assert.Equal(MusicControlState.PlayingCombatMusic, music.State);
+        // The beat machine's new measure walks a step at a time; a tick in that frame may have moved its first note to the end.
+        List<NaturalNotes> notes = music.BeatRandomizer.NoteList;
+        Assert.All(Enumerable.Range(1, notes.Count - 2), i => Assert.Equal(1, Math.Abs(notes[i] - notes[i - 1])));
     }
 
     [Fact]
