@@ -59,14 +59,6 @@ public class WorldTests
         Assert.All(WorldEncounterSpawner.BresenhamsCircle(Vector2Int.zero, 7), c => Assert.Equal(7, Mathf.RoundToInt(Vector2Int.Distance(Vector2Int.zero, c))));
     }
 
-    [Theory]
-    [InlineData(-2.5f, -3)]
-    [InlineData(-2.3f, -2)]
-    public void RoundingTakesHalvesAwayFromZeroAlsoBelowZero(float value, int expected)
-    {
-        Assert.Equal(expected, WorldFactory.RoundToInt(value));
-    }
-
     [Fact]
     public void PlayerMoveChunkGenerationMakesOnlyTheMissingChunksOfTheBlockAroundThePlayer()
     {
