@@ -157,11 +157,10 @@ public class CombatAttack
         {
             // A combatant killed this frame is deactivated but not yet destroyed.
             if (combatant.gameObject.activeSelf == false) continue;
-            Component comp = (Component)combatant;
-            CombatStats stats = comp.GetComponent<CombatStats>();
-            Inventory inv = comp.GetComponent<Inventory>();
-            CombatPlayerMover playerMover = comp.GetComponent<CombatPlayerMover>();
-            CombatMobMover mobMover = comp.GetComponent<CombatMobMover>();
+            CombatStats stats = combatant.GetComponent<CombatStats>();
+            Inventory inv = combatant.GetComponent<Inventory>();
+            CombatPlayerMover playerMover = combatant.GetComponent<CombatPlayerMover>();
+            CombatMobMover mobMover = combatant.GetComponent<CombatMobMover>();
 
             bool isPlayer = playerMover != null;
             bool isMob = mobMover != null;

@@ -312,9 +312,8 @@ public class GameSave : MonoBehaviour
     {
         foreach (Transform go in playerParty)
         {
-            Component c = (Component) go;
-            c.gameObject.SetActive(false);
-            Destroy(c.gameObject);
+            go.gameObject.SetActive(false);
+            Destroy(go.gameObject);
         }
     }
 

@@ -280,7 +280,7 @@ public class MatrixSequencer : MonoBehaviour
         int maxDensity = Mathf.RoundToInt(maxNotesInMatrix * MaximumDensity);
         int minDensity = Mathf.RoundToInt(maxNotesInMatrix * MinimumDensity);
         int currentDensity = _numberOfNotes();
-        CurrentDensity = (float)currentDensity / (float)maxDensity;
+        CurrentDensity = (float)currentDensity / maxDensity;
 
         // chose two random notes
         Vector2Int pointA = _chosePoint();

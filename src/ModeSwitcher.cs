@@ -195,9 +195,8 @@ public class ModeSwitcher : MonoBehaviour
         {
             // Each mob is deactivated before Destroy because Destroy takes effect only at the end
             // of the frame, and until then the mob would still be visible and active.
-            Component mb = child;
-            mb.gameObject.SetActive(false);
-            Destroy(mb.gameObject);
+            child.gameObject.SetActive(false);
+            Destroy(child.gameObject);
         }
 
         // The mob party can be null after a rest with no ambush, hence the null-conditional.
@@ -230,9 +229,8 @@ public class ModeSwitcher : MonoBehaviour
         // Destroy combat enities.
         foreach (Transform child in CombatMobParent)
         {
-            Component mb = child;
-            mb.gameObject.SetActive(false);
-            Destroy(mb.gameObject);
+            child.gameObject.SetActive(false);
+            Destroy(child.gameObject);
         }
 
         _clearObstacleLayer();
@@ -350,8 +348,7 @@ public class ModeSwitcher : MonoBehaviour
     {
         foreach (Transform child in CombatObstaclesParent)
         {
-            Component mb = child;
-            mb.gameObject.SetActive(false);
+            child.gameObject.SetActive(false);
         }
     }
 

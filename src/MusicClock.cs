@@ -156,7 +156,7 @@ public class MusicClock : MonoBehaviour
     {
         // Seconds per beat, e.g. 120 BPM gives 0.5 s and 40 BPM gives 1.5 s. BPM of zero would
         // divide to infinity.
-        float timeout = 60.0f / (float)BPM;
+        float timeout = 60.0f / BPM;
 
         _timeRemaining = timeout;
     }

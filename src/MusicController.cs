@@ -341,20 +341,20 @@ public class MusicController : MonoBehaviour
         // Minimum density is 0.10 to 0.40 and maximum is drawn from the minimum up to 0.60, so the
         // maximum never falls below the minimum.
         int minDensity = Random.Range(10, 41);
-        float mindensity = (float)minDensity / 100.0f;
-        float maxdensity = (float)(Random.Range(minDensity, 61)) / 100.0f;
+        float mindensity = minDensity / 100.0f;
+        float maxdensity = Random.Range(minDensity, 61) / 100.0f;
 
         MatrixSynth.MinimumDensity = mindensity;
         MatrixSynth.MaximumDensity = maxdensity;
 
         // set randomizers for length and degree of randomness in beats
-        BeatRandomizer.Randomizer = ((float)Random.Range(0, 11) / 100.0f); // From none to 10 percent
+        BeatRandomizer.Randomizer = Random.Range(0, 11) / 100.0f; // From none to 10 percent
         BeatRandomizer.MeasureLength = Random.Range(2, 9) * 2; // 4 to 16 in multiples of 2
 
-        DroneRandomizer.Randomizer = ((float)Random.Range(0, 26) / 100.0f); // From none to 25 percent
+        DroneRandomizer.Randomizer = Random.Range(0, 26) / 100.0f; // From none to 25 percent
         DroneRandomizer.MeasureLength = Random.Range(2, 5) * 2; // 4 to 8 in multiples of 2
 
-        MelodyRandomizer.Randomizer = ((float)Random.Range(1, 16) / 100.0f); // 1 to 15 percent
+        MelodyRandomizer.Randomizer = Random.Range(1, 16) / 100.0f; // 1 to 15 percent
         MelodyRandomizer.MeasureLength = Random.Range(2, 9) * 2; //4 to 16 in multiples of 2
 
         // Song length in beats, 240 to 360 inclusive, used later by _randomSongProgression for its

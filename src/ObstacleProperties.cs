@@ -317,7 +317,7 @@ public class ObstacleProperties : MonoBehaviour
         foreach (Transform child in parent)
         {
             Vector3 worldPos = child.position;
-            Vector2Int childTile = (Vector2Int)MapData.GetTileCoordsAtPosition(worldPos);
+            Vector2Int childTile = MapData.GetTileCoordsAtPosition(worldPos);
             if (childTile == tile)
             {
                 return true;

@@ -756,7 +756,7 @@ public class PaperDollFactory : MonoBehaviour
         {
             for (int j = 0; j < source.height; j++)
             {
-                float dist = ((float)i);
+                float dist = i;
                 float diffR = dist * gradientStep.r;
                 float diffG = dist * gradientStep.g;
                 float diffB = dist * gradientStep.b;

@@ -187,7 +187,7 @@ public class VariableFrequencyOscillator : MonoBehaviour
 
         // Frames per pass = sampleRate·channels / (1.85·frequency); stereo at 261.63 Hz gives
         // about 182.
-        float samples = (float)SampleRate / ((float)Frequency * upperBound/channels);
+        float samples = SampleRate / (Frequency * upperBound/channels);
         float slope = 2.0f / samples;
         float signal = -lowerBound;
         for (int i = 0; i < data.Length; )
@@ -224,7 +224,7 @@ public class VariableFrequencyOscillator : MonoBehaviour
         float upperBound = 1.85f;
         float lowerBound = 1.0f;
 
-        float samples = (float)SampleRate / ((float)Frequency * upperBound / channels);
+        float samples = SampleRate / (Frequency * upperBound / channels);
         float slope = 2.0f / samples;
         float signal = -lowerBound;
 

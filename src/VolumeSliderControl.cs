@@ -21,7 +21,7 @@ public class VolumeSliderControl : MonoBehaviour
     {
         // The slider value goes straight to the mixer, so the slider range must match the
         // parameter's units.
-        float newLevel = (float) SliderObject.value;
+        float newLevel = SliderObject.value;
         CentralMixer.SetFloat(ExposedParameterName, newLevel);
 
         GameConfiguration config = GameConfiguration.Instance;

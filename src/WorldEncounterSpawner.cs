@@ -302,17 +302,15 @@ public class WorldEncounterSpawner:MonoBehaviour
     {
         this.DebugTilemap.ClearAllTiles();
         // A fresh tile copy is tinted red so the shared debug tile asset stays unchanged.
-        TileBase newTile = ScriptableObject.CreateInstance("Tile") as Tile;
-
-        Tile newTileObj = (newTile as Tile);
-        newTileObj.sprite = this.DebugTile.sprite;
-        newTileObj.flags = this.DebugTile.flags;
-        newTileObj.color = Color.red;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = this.DebugTile.sprite;
+        newTile.flags = this.DebugTile.flags;
+        newTile.color = Color.red;
 
         for (int i = 0; i < pointList.Count; i++)
         {
             Vector3Int tileCoord = new Vector3Int(pointList[i].x, pointList[i].y, 0);
-            this.DebugTilemap.SetTile(tileCoord, newTileObj);
+            this.DebugTilemap.SetTile(tileCoord, newTile);
         }
     }
 
