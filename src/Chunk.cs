@@ -158,8 +158,6 @@ public class Chunk
 
     public BiomeCellData GetClosestCell(Vector3 worldPos, Grid tileGrid)
     {
-        Vector3 closestTilePos = Vector3.zero;
-        Vector2Int closestTileCoords = Vector2Int.zero;
         // Throws if CellMap is empty, that is, if Initialize has not run yet.
         BiomeCellData closestCell = CellMap[0];
 
@@ -173,7 +171,6 @@ public class Chunk
             if (closestDistance == -1f || distance < closestDistance)
             {
                 closestDistance = distance;
-                closestTileCoords = cell.BoardCoord;
                 closestCell = cell;
             }
         }
@@ -209,22 +206,19 @@ public class Chunk
     {
         GameConfiguration gc = GameConfiguration.Instance;
         Seed seed = Seed.Instance;
-        Vector2Int boardPos = cellBoardCoord;
 
-        float height = _getNoiseSample(boardPos, gc.HeightNoiseScale, seed.HeightNoiseOrigin);
-        float temp = _getNoiseSample(boardPos, gc.TemperatureNoiseScale, seed.TemperatureNoiseOrigin);
-        float rain = _getNoiseSample(boardPos, gc.RainfallNoiseScale, seed.RainfallNoiseOrigin);
+        float height = _getNoiseSample(cellBoardCoord, gc.HeightNoiseScale, seed.HeightNoiseOrigin);
+        float temp = _getNoiseSample(cellBoardCoord, gc.TemperatureNoiseScale, seed.TemperatureNoiseOrigin);
+        float rain = _getNoiseSample(cellBoardCoord, gc.RainfallNoiseScale, seed.RainfallNoiseOrigin);
 
         // Rainfall is halved wherever it exceeds temperature. For example, temp 0.4 and rain 0.8
         // gives 0.4, which shifts a cell from Swamp toward the drier bands.
-        float heightMod = temp;
-
-        if (rain > heightMod)
+        if (rain > temp)
         {
             rain *= .5f;
         }
 
-        BiomeCellData cellData = _defineCell(boardPos, height, temp, rain);
+        BiomeCellData cellData = _defineCell(cellBoardCoord, height, temp, rain);
         CellMap.Add(cellData);
     }
 

@@ -65,7 +65,6 @@ public class CombatHexGridFactory : MonoBehaviour
 
     public Vector2Int GetTileCoordsAtPosition(Vector3 worldSpace)
     {
-        Vector3 closestTilePos = Vector3.zero;
         Vector2Int closestTileCoords = new Vector2Int(0,0);
         
         float closestDistance = -1f;
@@ -270,7 +269,6 @@ public class CombatHexGridFactory : MonoBehaviour
 
     private Tile _getBiomeTile(BiomeType biome)
     {
-        GameConfiguration gfc = GameConfiguration.Instance;
         switch (biome)
         {
             case BiomeType.Desert:
@@ -451,8 +449,6 @@ public class CombatHexGridFactory : MonoBehaviour
         redTile.transform = DesertTileBp.transform;
         redTile.flags = DesertTileBp.flags;
 
-        GameConfiguration gfc = GameConfiguration.Instance;
-
         redTile.color = Color.black;
         return redTile;
     }
@@ -464,8 +460,6 @@ public class CombatHexGridFactory : MonoBehaviour
         redTile.sprite = DesertTileBp.sprite;
         redTile.transform = DesertTileBp.transform;
         redTile.flags = DesertTileBp.flags;
-
-        GameConfiguration gfc = GameConfiguration.Instance;
 
         redTile.color = Color.magenta;
         return redTile;

@@ -228,9 +228,7 @@ public class CombatMobAI : MonoBehaviour
     {
         Vector2Int origin = BattlegroundData.GetTileCoordsAtPosition(transform.position);
         Vector2Int destination = BattlegroundData.GetTileCoordsAtPosition(target.position);
-        GameObject movingObject = gameObject;
-        List<Vector3> plan = _getMovementWaypointList(movingObject, origin, destination);
-        _waypointList = plan;
+        _waypointList = _getMovementWaypointList(gameObject, origin, destination);
     }
 
     private List<Vector3> _getMovementWaypointList(GameObject movingObject, Vector2Int origin, Vector2Int destination)

@@ -313,10 +313,9 @@ public class CombatMobMover : MonoBehaviour
 
     public void Nudge(Vector2Int destinationCoords)
     {
-        Vector2Int targetPosition = destinationCoords;
         _startTime = Time.time;
         _startMarker = transform.position;
-        _destination = BattlefieldData.GetWorldPosOfTile(targetPosition);
+        _destination = BattlefieldData.GetWorldPosOfTile(destinationCoords);
         _destination = Vector3.Lerp(_startMarker, _destination, 0.5f);
         _destination = WorldMobMover.BumpOffOfTilemap(_destination);
         _travelDistance = Vector3.Distance(transform.position, _destination);

@@ -93,11 +93,9 @@ public class InitiativeTracker : MonoBehaviour
 
 	public void OrderTrackerByInitiativeRoll()
     {
-        var array = _initiativeOrder.ToArray();
-
         // Sorts highest initiative first. Every entry must have CombatStats, or GetComponent
         // returns null and this throws.
-        array = _initiativeOrder.OrderByDescending(o => o.GetComponent<CombatStats>().GetInitiative()).ToArray();
+        var array = _initiativeOrder.OrderByDescending(o => o.GetComponent<CombatStats>().GetInitiative()).ToArray();
 
         _initiativeOrder = new List<GameObject>(array);
     }

@@ -270,8 +270,6 @@ public class MenuControl : MonoBehaviour
 
     public void AddDynamicAction(UnityEngine.Events.UnityAction action, string optionText, string methodStr)
     {
-        // Process the method and add as string
-        System.Delegate[] delList = action.GetInvocationList();
         ActionNameList.Add(methodStr);
 
         // Add the method to list
@@ -322,69 +320,58 @@ public class MenuControl : MonoBehaviour
         // Confirmation Input
         if (IsConfirmation && Input.GetKeyDown(KeyCode.Return))
         {
-            int i = 0;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(0);
         }
 
         // Disabled keys are ignored. Each letter gives a fixed index whatever page is drawn.
         if (Input.GetKeyDown(KeyCode.A) && !_disabledOptionList.Contains(KeyCode.A))
         {
-            int i = 0;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(0);
         }
 
         if (Input.GetKeyDown(KeyCode.B) && !_disabledOptionList.Contains(KeyCode.B))
         {
-            int i = 1;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(1);
         }
 
         if (Input.GetKeyDown(KeyCode.C) && !_disabledOptionList.Contains(KeyCode.C))
         {
-            int i = 2;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(2);
         }
 
         if (Input.GetKeyDown(KeyCode.D) && !_disabledOptionList.Contains(KeyCode.D))
         {
-            int i = 3;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(3);
         }
 
         if (Input.GetKeyDown(KeyCode.E) && !_disabledOptionList.Contains(KeyCode.E))
         {
-            int i = 4;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(4);
         }
 
         if (Input.GetKeyDown(KeyCode.F) && !_disabledOptionList.Contains(KeyCode.F))
         {
-            int i = 5;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(5);
         }
 
         if (Input.GetKeyDown(KeyCode.G) && !_disabledOptionList.Contains(KeyCode.G))
         {
-            int i = 6;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(6);
         }
 
         if (Input.GetKeyDown(KeyCode.H) && !_disabledOptionList.Contains(KeyCode.H))
         {
-            int i = 7;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(7);
         }
 
         if (Input.GetKeyDown(KeyCode.I) && !_disabledOptionList.Contains(KeyCode.I))
         {
-            int i = 8;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(8);
         }
 
         if (Input.GetKeyDown(KeyCode.J) && !_disabledOptionList.Contains(KeyCode.J))
         {
-            int i = 9;
-            _invokeActionBasedOnType(i);
+            _invokeActionBasedOnType(9);
         }
     }
 

@@ -156,9 +156,8 @@ public class ModeSwitcher : MonoBehaviour
         _transition(true);
 
         // Start the resting timer.
-        float time = Time.time; // get time when resting begins
         // Update polls this deadline in _restRoutine. With Time.time at 100 the rest ends at 112.
-        _restTime = time + REST_TIME_SEC; // Add the duration to the time returned, then reset the timer.
+        _restTime = Time.time + REST_TIME_SEC; // Add the duration to the time resting begins.
         _isResting = true;
 
         // Music changes

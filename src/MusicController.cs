@@ -368,8 +368,7 @@ public class MusicController : MonoBehaviour
         BeatRandomizer.PreLoadBits();
         DroneRandomizer.PreLoadBits();
 
-        SongComponent comp = _activateRandomSongCompoent();
-        _firstRandomComponent = comp;
+        _firstRandomComponent = _activateRandomSongCompoent();
     }
 
 

@@ -103,8 +103,6 @@ public class PaperDollFactory : MonoBehaviour
     /// </summary>
     public static Sprite CreateSprite(Texture2D texture, Sprite model)
     {
-        Rect newRect = new Rect(0, 0, model.rect.width, model.rect.height);
-
         Vector2 centeredPivot = new Vector2(0.5f, 0.5f);
 
         return Sprite.Create(texture, model.rect, centeredPivot);
@@ -926,7 +924,6 @@ public class PaperDollFactory : MonoBehaviour
         {
             for (int j = 0; j < canvas.height; j++)
             {
-                Color basePixel = baseImage.GetPixel(i, j);
                 Vector2Int originCoords = new Vector2Int(i, j);
                 List<Color> colorSet = _getSurroundingPixels(baseImage, originCoords);
                 Color averageColor = _getAverageColor(colorSet);

@@ -72,11 +72,10 @@ public class Aspect
 
   public string GetDamageDice()
   {
-    System.Collections.Generic.IEnumerable<JProperty> theseProperties = Data.Properties();
     string rollsResult = "";
     string dieResult = "";
 
-    foreach (JProperty jp in theseProperties)
+    foreach (JProperty jp in Data.Properties())
     {
       if (jp.Name == "Damage Rolls") rollsResult = jp.Value.ToString();
       if (jp.Name == "Damage Size") dieResult = jp.Value.ToString();

@@ -119,8 +119,7 @@ public class Squish : MonoBehaviour
 
         Vector3 curPos = transform.localPosition;
         float halfHeight = sizeX * 0.5f;
-        float yVal = curPos.y - halfHeight;
-        curPos.y= yVal;
+        curPos.y -= halfHeight;
         transform.localPosition = curPos;
 
     }

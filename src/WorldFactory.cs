@@ -157,8 +157,6 @@ public class WorldFactory : MonoBehaviour
 
     public BiomeType GetBiomeTypeAtMob(Transform mob)
     {
-        WorldPlayerMover playerComp = mob.GetComponent<WorldPlayerMover>();
-        WorldMobMover mobComp = mob.GetComponent<WorldMobMover>();
         Vector2Int boardCoord = this.GetBoardCoordOfObj(mob);
         BiomeCellData cellData = this.GetCellDataAtBoardCoord(boardCoord);
 

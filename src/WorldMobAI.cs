@@ -186,11 +186,10 @@ public class WorldMobAI : MonoBehaviour
         var startPosition = WorldData.GetBoardCoordOfObj(transform);
         var destination = WorldData.GetBoardCoordOfObj(target);
 
-        var movingObject = gameObject;
-        var directPath = _getMovementWaypointList(movingObject, startPosition, destination);
+        var directPath = _getMovementWaypointList(gameObject, startPosition, destination);
         if (directPath.Count == 0)
         {
-            directPath = _getPathToLocalArea(movingObject, startPosition, destination);
+            directPath = _getPathToLocalArea(gameObject, startPosition, destination);
             // The returned list is not used here.
             WorldData.CalcSurroundingBoardCoords(destination);
         }
@@ -201,8 +200,7 @@ public class WorldMobAI : MonoBehaviour
     {
         var waypointList = new List<Vector2Int>();
         var nextStep = _getNextTileOnPath(origin, destination);
-        var nextWaypoint = nextStep;
-        waypointList.Add(nextWaypoint);
+        waypointList.Add(nextStep);
 
         var currentWaypointCount = 0;
         var waypointLimit = 10;
@@ -217,8 +215,7 @@ public class WorldMobAI : MonoBehaviour
             }
             origin = nextStep;
             nextStep = _getNextTileOnPath(origin, destination);
-            nextWaypoint = nextStep;
-            waypointList.Add(nextWaypoint);
+            waypointList.Add(nextStep);
         }
         if (nextStep != destination)
         {

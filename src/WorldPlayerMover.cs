@@ -82,7 +82,7 @@ public class WorldPlayerMover : MonoBehaviour
     {
         // With origin (3,4), NorthEast gives (3,5) because y is even. With origin (3,5), it gives
         // (4,6).
-        Vector2Int otherPos = new Vector2Int(origin.x, origin.y); ;
+        Vector2Int otherPos = new Vector2Int(origin.x, origin.y);
         switch (direction)
         {
             case MoveDirection.East:
