@@ -121,19 +121,19 @@ public class CombatHexGridFactory : MonoBehaviour
                 bool isTopRightFar = i == 1 && j == 1;
                 bool isTopLeftFar = i == -1 && j == -1;
                 bool isBottomLeftFar = i == -1 && j == 1;
-                bool isAdjacentCorner = false;
+                bool isFarCorner = false;
                 // A negative odd y gives -1 here, which is still non-zero, so it is treated as
                 // odd.
                 if (origin.y % 2 != 0) // if on odd tile
                 {
-                    isAdjacentCorner = isBottomLeftFar || isTopLeftFar;
+                    isFarCorner = isBottomLeftFar || isTopLeftFar;
                 }
                 else // if on even tile
                 {
-                    isAdjacentCorner = isBottomRightFar || isTopRightFar;
+                    isFarCorner = isBottomRightFar || isTopRightFar;
                 }
 
-                if (isAdjacentCorner) continue;
+                if (isFarCorner) continue;
 
                 // skip the origin
                 if (i == 0 && j == 0) continue;
@@ -195,7 +195,7 @@ public class CombatHexGridFactory : MonoBehaviour
     {
         _baseTileMap = new List<List<Tile>>();
         // For 11 rows this is 5, so rows 0..4 are home and rows 5..10 are away.
-        int bottomQuarterHeight = BattlefieldHeight / 2;
+        int halfHeight = BattlefieldHeight / 2;
 
         int x = 0;
         int y = 0;
@@ -208,7 +208,7 @@ public class CombatHexGridFactory : MonoBehaviour
                 Tile currentTile;
 
                 // top side
-                if (x < bottomQuarterHeight)
+                if (x < halfHeight)
                 {
                     currentTile = _getBiomeTile(homeBiome);
                 } // bottom side
@@ -229,7 +229,7 @@ public class CombatHexGridFactory : MonoBehaviour
         // Anchor points for each city
 
         // HOME SIDE
-        x = bottomQuarterHeight;
+        x = halfHeight;
         y = 0;
 
         // The anchor tiles are rebuilt with fresh instances and reshaded, so their colours match
@@ -249,7 +249,7 @@ public class CombatHexGridFactory : MonoBehaviour
         _baseTileMap[x][y].color *= new Color(gradientShade, gradientShade, gradientShade);
 
         // AWAY SIDE
-        x = bottomQuarterHeight - 1;
+        x = halfHeight - 1;
         y = BattlefieldWidth - 1;
 
         gradientShade = _gradientMap[x][y];
@@ -339,129 +339,129 @@ public class CombatHexGridFactory : MonoBehaviour
     {
         // A fresh ScriptableObject for each call copies the blueprint's sprite, transform and
         // flags, so recolouring never changes the blueprint asset.
-        Tile blackTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        blackTile.sprite = SeaTileBp.sprite;
-        blackTile.transform = SeaTileBp.transform;
-        blackTile.flags = SeaTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = SeaTileBp.sprite;
+        newTile.transform = SeaTileBp.transform;
+        newTile.flags = SeaTileBp.flags;
 
         GameConfiguration gfc = GameConfiguration.Instance;
 
-        blackTile.color = gfc.SeaTileColor;
-        return blackTile;
+        newTile.color = gfc.SeaTileColor;
+        return newTile;
     }
 
     private Tile _generatePlainsTile()
     {
-        Tile greenTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        greenTile.sprite = PlainsTileBp.sprite;
-        greenTile.transform = PlainsTileBp.transform;
-        greenTile.flags = PlainsTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = PlainsTileBp.sprite;
+        newTile.transform = PlainsTileBp.transform;
+        newTile.flags = PlainsTileBp.flags;
 
         GameConfiguration gfc = GameConfiguration.Instance;
 
-        greenTile.color = gfc.PlainsTileColor;
-        return greenTile;
+        newTile.color = gfc.PlainsTileColor;
+        return newTile;
     }
 
     private Tile _generateMountainTile()
     {
-        Tile greyTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        greyTile.sprite = MountainTileBp.sprite;
-        greyTile.transform = MountainTileBp.transform;
-        greyTile.flags = MountainTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = MountainTileBp.sprite;
+        newTile.transform = MountainTileBp.transform;
+        newTile.flags = MountainTileBp.flags;
 
         GameConfiguration gfc = GameConfiguration.Instance;
 
-        greyTile.color = gfc.MountainTileColor;
-        return greyTile;
+        newTile.color = gfc.MountainTileColor;
+        return newTile;
     }
 
     private Tile _generatePeaksTile()
     {
-        Tile whiteTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        whiteTile.sprite = PeakTileBp.sprite;
-        whiteTile.transform = PeakTileBp.transform;
-        whiteTile.flags = PeakTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = PeakTileBp.sprite;
+        newTile.transform = PeakTileBp.transform;
+        newTile.flags = PeakTileBp.flags;
 
         GameConfiguration gfc = GameConfiguration.Instance;
 
-        whiteTile.color = gfc.PeaksTileColor;
-        return whiteTile;
+        newTile.color = gfc.PeaksTileColor;
+        return newTile;
     }
 
     private Tile _generateForestTile()
     {
-        Tile pinkTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        pinkTile.sprite = ForestTileBp.sprite;
-        pinkTile.transform = ForestTileBp.transform;
-        pinkTile.flags = ForestTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = ForestTileBp.sprite;
+        newTile.transform = ForestTileBp.transform;
+        newTile.flags = ForestTileBp.flags;
 
         GameConfiguration gfc = GameConfiguration.Instance;
 
-        pinkTile.color = gfc.ForestTileColor;
-        return pinkTile;
+        newTile.color = gfc.ForestTileColor;
+        return newTile;
     }
 
     private Tile _generateSwampTile()
     {
-        Tile purpleTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        purpleTile.sprite = SwampTileBp.sprite;
-        purpleTile.transform = SwampTileBp.transform;
-        purpleTile.flags = SwampTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = SwampTileBp.sprite;
+        newTile.transform = SwampTileBp.transform;
+        newTile.flags = SwampTileBp.flags;
 
         GameConfiguration gfc = GameConfiguration.Instance;
 
-        purpleTile.color = gfc.SwampTileColor;
-        return purpleTile;
+        newTile.color = gfc.SwampTileColor;
+        return newTile;
     }
 
     private Tile _generateTundraTile()
     {
-        Tile yellowTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        yellowTile.sprite = TundraTileBp.sprite;
-        yellowTile.transform = TundraTileBp.transform;
-        yellowTile.flags = TundraTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = TundraTileBp.sprite;
+        newTile.transform = TundraTileBp.transform;
+        newTile.flags = TundraTileBp.flags;
 
         GameConfiguration gfc = GameConfiguration.Instance;
 
-        yellowTile.color = gfc.TrundraTileColor;
-        return yellowTile;
+        newTile.color = gfc.TrundraTileColor;
+        return newTile;
     }
 
     private Tile _generateDesertTile()
     {
-        Tile redTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        redTile.sprite = DesertTileBp.sprite;
-        redTile.transform = DesertTileBp.transform;
-        redTile.flags = DesertTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = DesertTileBp.sprite;
+        newTile.transform = DesertTileBp.transform;
+        newTile.flags = DesertTileBp.flags;
 
         GameConfiguration gfc = GameConfiguration.Instance;
 
-        redTile.color = gfc.DesertTileColor;
-        return redTile;
+        newTile.color = gfc.DesertTileColor;
+        return newTile;
     }
 
     private Tile _generateNullTile()
     {
         // Reuses the desert sprite with a black colour.
-        Tile redTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        redTile.sprite = DesertTileBp.sprite;
-        redTile.transform = DesertTileBp.transform;
-        redTile.flags = DesertTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = DesertTileBp.sprite;
+        newTile.transform = DesertTileBp.transform;
+        newTile.flags = DesertTileBp.flags;
 
-        redTile.color = Color.black;
-        return redTile;
+        newTile.color = Color.black;
+        return newTile;
     }
 
     private Tile _generateErrorTile()
     {
         // Reuses the desert sprite with magenta for any biome the switch does not handle.
-        Tile redTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        redTile.sprite = DesertTileBp.sprite;
-        redTile.transform = DesertTileBp.transform;
-        redTile.flags = DesertTileBp.flags;
+        Tile newTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        newTile.sprite = DesertTileBp.sprite;
+        newTile.transform = DesertTileBp.transform;
+        newTile.flags = DesertTileBp.flags;
 
-        redTile.color = Color.magenta;
-        return redTile;
+        newTile.color = Color.magenta;
+        return newTile;
     }
 }

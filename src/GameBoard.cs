@@ -24,17 +24,17 @@ public class GameBoard {
             for (int row = -1; row <= 1; row++) {
                 // These four corner offsets are the diagonals that do not touch the centre hex in
                 // an offset-row layout; which pair is dropped depends on row parity.
-                bool deltaMatch = col == 1 && row == -1;
-                bool deltaMatch2 = col == 1 && row == 1;
-                bool deltaMatch3 = col == -1 && row == -1;
-                bool deltaMatch4 = col == -1 && row == 1;
+                bool isBottomRightFar = col == 1 && row == -1;
+                bool isTopRightFar = col == 1 && row == 1;
+                bool isTopLeftFar = col == -1 && row == -1;
+                bool isBottomLeftFar = col == -1 && row == 1;
                 
                 // Odd rows drop the two corners on the left, even rows the two on the right,
                 // leaving six neighbours. C# % keeps the sign, so a negative odd y gives -1, which
                 // is still non-zero and counts as odd.
-                bool checkForwardsLeft = ((origin.y % 2) != 0) ? deltaMatch3 || deltaMatch4: deltaMatch || deltaMatch2;
+                bool isFarCorner = ((origin.y % 2) != 0) ? isTopLeftFar || isBottomLeftFar: isBottomRightFar || isTopRightFar;
 
-                if (!checkForwardsLeft) {
+                if (!isFarCorner) {
                     if (col == 0 && row == 0) {
                         continue;
                     }
