@@ -131,13 +131,13 @@ public class CombatAttack
     public void MeleeAttack()
     {
         int attackRoll = _calcAttackRoll(AttackerStats, AttackerInventory);
-        int attackerAc = _calcAc(DefenderStats, DefenderInventory);
+        int defenderAc = _calcAc(DefenderStats, DefenderInventory);
         int attackWounds = _calcDamage(AttackerStats, AttackerInventory);
 
         MessageHistory cmh = MessageHistory.Instance;
 
         // hit
-        if (attackRoll >= attackerAc)
+        if (attackRoll >= defenderAc)
         {
             _resolveHit(attackWounds);
         }

@@ -51,7 +51,7 @@ public class CombatMobAI : MonoBehaviour
             Vector2Int targetLocation = _getPlayerLocation(defenderParent);
             CombatMoveEngine.Nudge(targetLocation);
 
-            CombatAttack mobbo = new ()
+            CombatAttack resolver = new ()
             {
                 AttackerStats = Stats,
                 DefenderStats = defenderStats,
@@ -66,7 +66,7 @@ public class CombatMobAI : MonoBehaviour
                 KillSound = KillSound
             };
 
-            mobbo.MeleeAttack();
+            resolver.MeleeAttack();
             return;
         }
 
@@ -162,29 +162,29 @@ public class CombatMobAI : MonoBehaviour
         var group = transform.parent;
 
         // 1e6 works as infinity; a player farther than that is never picked and the method throws.
-        float powerDistance = 1e6f;
-        Transform powerTarget = null;
+        float closestDistance = 1e6f;
+        Transform closestPlayer = null;
         
         foreach (Transform member in group)
         {
             if (member.GetComponent<CombatPlayerMover>() != null)
             {
                 float thisDistance = Vector3.Distance(transform.position, member.position);
-                if (thisDistance < powerDistance)
+                if (thisDistance < closestDistance)
                 {
-                    powerDistance = thisDistance;
-                    powerTarget = member;
+                    closestDistance = thisDistance;
+                    closestPlayer = member;
                 }
             }
         }
 
-        if (powerTarget == null)
+        if (closestPlayer == null)
         {
             // Every caller reaches here when the parent has no CombatPlayerMover child.
             throw new UnityException("Can't find player??");
         }
         
-        return powerTarget;
+        return closestPlayer;
     }
 
     private Transform _getAgroTarget()

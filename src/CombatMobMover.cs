@@ -108,12 +108,12 @@ public class CombatMobMover : MonoBehaviour
         {
             ObstacleProperties obstacle = CombatPlayerMover.GetObstacleAtPosition(target, CombatObstacleParent, BattlefieldData);
             CombatAttack.ApplyObstacleDamage(Stats, obstacle, Mode);
-            CombatAttack frothy = new()
+            CombatAttack statBoxes = new()
             {
                 MobParent = transform.parent, PlayerStatPanel = PlayerCombatPanel, MobStatPanel = MobCombatPanel
             };
             HitSound.Play();
-            frothy.UpdateStatBoxes();
+            statBoxes.UpdateStatBoxes();
         }
 
         if (CombatPlayerMover.IsTargetSpaceBlockedByObstacle(target, CombatObstacleParent, BattlefieldData))
@@ -205,11 +205,11 @@ public class CombatMobMover : MonoBehaviour
         {
             ObstacleProperties obstacle = CombatPlayerMover.GetObstacleAtPosition(target, CombatObstacleParent, BattlefieldData);
             CombatAttack.ApplyObstacleDamage(Stats, obstacle, Mode);
-            CombatAttack frothy = new()
+            CombatAttack statBoxes = new()
             {
                 MobParent = transform.parent, PlayerStatPanel = PlayerCombatPanel, MobStatPanel = MobCombatPanel
             };
-            frothy.UpdateStatBoxes();
+            statBoxes.UpdateStatBoxes();
         }
         
 
@@ -363,7 +363,7 @@ public class CombatMobMover : MonoBehaviour
             }
 
             Debug.Log("Move attack");
-            Inventory providerGear = provokedPlayer.gameObject.GetComponent<Inventory>();
+            Inventory defenderGear = provokedPlayer.gameObject.GetComponent<Inventory>();
             Nudge(target);
             CombatAttack resolver = new CombatAttack
             {
@@ -372,7 +372,7 @@ public class CombatMobMover : MonoBehaviour
                 MobParent = parent,
                 Mode = Mode,
                 AttackerInventory = Pack,
-                DefenderInventory = providerGear,
+                DefenderInventory = defenderGear,
                 PlayerStatPanel = PlayerCombatPanel,
                 MobStatPanel = MobCombatPanel,
                 AttackSound = AttackSound,

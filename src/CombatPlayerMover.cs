@@ -139,12 +139,12 @@ public class CombatPlayerMover : MonoBehaviour
         {
             ObstacleProperties obstacle = GetObstacleAtPosition(target, CombatObstacleParent, BattlefieldData);
             CombatAttack.ApplyObstacleDamage(PlayerStats, obstacle, Mode);
-            CombatAttack frothy = new()
+            CombatAttack statBoxes = new()
             {
                 MobParent = transform.parent, PlayerStatPanel = PlayerCombatPanel, MobStatPanel = MobCombatPanel
             };
             DamageSound.Play();
-            frothy.UpdateStatBoxes();
+            statBoxes.UpdateStatBoxes();
         }
 
         if (IsTargetSpaceBlockedByObstacle(target, CombatObstacleParent, BattlefieldData))

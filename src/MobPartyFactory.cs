@@ -152,21 +152,21 @@ public class MobPartyFactory : MonoBehaviour
         GameConfiguration gc = GameConfiguration.Instance;
 
         // add 1 to min because we can't spawn on the back-most row of the battlefield
-        int minX = 1; 
+        int minY = 1; 
         // subtract 1 off the max because we can't spawn on the front-most row of the battlefield
         int maxY = battlefieldSize.y - 1;
         // subtract an additional 1 off the max because we can't spawn on the row where the player is
         int maxX = battlefieldSize.x - 2;
         // spawn mobs only on the far third of the battlefield
-        int minY = (int)(battlefieldSize.x / 3f);
-        // With a height of 12, minY is 4 and spawnStartX is 9, and maxX is 10, so x is drawn from
-        // 9..10.
-        int spawnStartX = battlefieldSize.x - minY + 1;
+        int farThird = (int)(battlefieldSize.x / 3f);
+        // With a height of 12, farThird is 4 and spawnStartX is 9, and maxX is 10, so x is drawn
+        // from 9..10.
+        int spawnStartX = battlefieldSize.x - farThird + 1;
 
         for (int i = 0; i < gc.MaxMobMoveAttempts; i++)
         {
             int x = Random.Range(spawnStartX, maxX + 1);
-            int y = Random.Range(minX, maxY);
+            int y = Random.Range(minY, maxY);
             Vector2Int testLocation = new Vector2Int(x, y);
 
             if (CombatPlayerMover.GetStatsForMobAtLocation(testLocation, BattlefieldMobParent) == null

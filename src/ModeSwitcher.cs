@@ -93,9 +93,9 @@ public class ModeSwitcher : MonoBehaviour
         // A d6 roll of 1 to 3 uses the player's biome for obstacles, otherwise the mob's, an even
         // split.
         int biomeRoll = Random.Range(1, 6 + 1);
-        bool extremeTile = biomeRoll <= 3;
+        bool isPlayerBiome = biomeRoll <= 3;
 
-        if (extremeTile)
+        if (isPlayerBiome)
         {
             obstacleBiome = playerBiome;
         }
@@ -243,7 +243,7 @@ public class ModeSwitcher : MonoBehaviour
     private void _transition(bool toCombat)
     {
         // A throwaway CombatAttack used only to refresh the two stat panels.
-        CombatAttack _ca = new CombatAttack
+        CombatAttack statBoxes = new CombatAttack
         {
             PlayerStatPanel = PlayerCombatPanel,
             MobStatPanel = MobCombatPanel,
@@ -259,10 +259,10 @@ public class ModeSwitcher : MonoBehaviour
             MobCombatPanel.transform.parent.gameObject.SetActive(true);
             // Going into combat the panels are shown before they are refreshed. Going out they are
             // refreshed while still visible, then hidden.
-            _ca.UpdateStatBoxes();
+            statBoxes.UpdateStatBoxes();
         } else
         {
-            _ca.UpdateStatBoxes();
+            statBoxes.UpdateStatBoxes();
             WorldParent.SetActive(true);
             CombatData.gameObject.SetActive(false);
             PlayerCombatPanel.transform.parent.gameObject.SetActive(false);
@@ -289,8 +289,8 @@ public class ModeSwitcher : MonoBehaviour
         _isResting = false;
         MusicControl.StartSilence();
 
-        int extremeRoll = Random.Range(1, 6 + 1);
-        bool isAmbush = extremeRoll <= EncounterChance;
+        int ambushRoll = Random.Range(1, 6 + 1);
+        bool isAmbush = ambushRoll <= EncounterChance;
 
         if (!isAmbush)
         {
@@ -329,13 +329,13 @@ public class ModeSwitcher : MonoBehaviour
             CombatInitiative.OrderTrackerByInitiativeRoll();
             // prevent premature animations on turn one
             _mobParty.SetActive(false);
-            CombatAttack _ca = new CombatAttack
+            CombatAttack statBoxes = new CombatAttack
             {
                 PlayerStatPanel = PlayerCombatPanel,
                 MobStatPanel = MobCombatPanel,
                 MobParent = CombatMobParent
             };
-            _ca.UpdateStatBoxes();
+            statBoxes.UpdateStatBoxes();
             CombatInitiative.RunNextTurn();
         }
     }
