@@ -235,17 +235,14 @@ public class Chunk
         return noiseSample;
     }
 
-    /// <summary>
-    /// The parameter named chunkCoords receives board coordinates and is stored as BoardCoord.
-    /// </summary>
-    private BiomeCellData _defineCell(Vector2Int chunkCoords, float height, float temp, float rain)
+    private BiomeCellData _defineCell(Vector2Int boardCoord, float height, float temp, float rain)
     {
         BiomeCellData cellData = new BiomeCellData()
         {
             Height = height,
             Temperature = temp,
             Rainfall = rain,
-            BoardCoord = chunkCoords,
+            BoardCoord = boardCoord,
             IsNull = false
         };
 

@@ -165,9 +165,9 @@ public class GameSave : MonoBehaviour
         Transform playerParty = _getPlayerParty();
         WorldInput.SetPlayerParty(playerParty.gameObject);
 
-        Vector2Int playerParytWorldCoords = playerParty.GetComponent<WorldPlayerMover>().CurrentChunkCoord;
+        Vector2Int playerPartyChunkCoord = playerParty.GetComponent<WorldPlayerMover>().CurrentChunkCoord;
 
-        WorldData.DrawLocalArea(playerParytWorldCoords);
+        WorldData.DrawLocalArea(playerPartyChunkCoord);
 
         // Old encounter mobs are removed before spawning the saved ones, otherwise both sets would
         // stay in WorldMobList. Destroy is deferred until the end of the frame, so
@@ -284,10 +284,10 @@ public class GameSave : MonoBehaviour
         System.IO.FileInfo file = new System.IO.FileInfo(characterPath);
         file.Directory.Create();
 
-        var json = new CharacterSaveData();
-        json.Serialize(character);
+        var characterData = new CharacterSaveData();
+        characterData.Serialize(character);
         Newtonsoft.Json.Formatting formatting = Newtonsoft.Json.Formatting.Indented;
-        var serializedData = Newtonsoft.Json.JsonConvert.SerializeObject(json, formatting);
+        var serializedData = Newtonsoft.Json.JsonConvert.SerializeObject(characterData, formatting);
 
         System.IO.File.WriteAllText(file.FullName, serializedData);
 

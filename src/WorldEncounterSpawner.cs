@@ -90,20 +90,19 @@ public class WorldEncounterSpawner:MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the eight reflections of one octant offset; the second parameter is an (x, y)
-    /// offset, not an angle.
+    /// Returns the eight reflections of one octant offset.
     /// </summary>
-    private static List<Vector2Int> _getCirclePoints(Vector2Int center, Vector2Int angle)
+    private static List<Vector2Int> _getCirclePoints(Vector2Int center, Vector2Int offset)
     {
         List<Vector2Int> pointList = new List<Vector2Int>();
-        pointList.Add(new Vector2Int(center.x + angle.x, center.y + angle.y));
-        pointList.Add(new Vector2Int(center.x - angle.x, center.y + angle.y));
-        pointList.Add(new Vector2Int(center.x + angle.x, center.y - angle.y));
-        pointList.Add(new Vector2Int(center.x - angle.x, center.y - angle.y));
-        pointList.Add(new Vector2Int(center.x + angle.y, center.y + angle.x));
-        pointList.Add(new Vector2Int(center.x - angle.y, center.y + angle.x));
-        pointList.Add(new Vector2Int(center.x + angle.y, center.y - angle.x));
-        pointList.Add(new Vector2Int(center.x - angle.y, center.y - angle.x));
+        pointList.Add(new Vector2Int(center.x + offset.x, center.y + offset.y));
+        pointList.Add(new Vector2Int(center.x - offset.x, center.y + offset.y));
+        pointList.Add(new Vector2Int(center.x + offset.x, center.y - offset.y));
+        pointList.Add(new Vector2Int(center.x - offset.x, center.y - offset.y));
+        pointList.Add(new Vector2Int(center.x + offset.y, center.y + offset.x));
+        pointList.Add(new Vector2Int(center.x - offset.y, center.y + offset.x));
+        pointList.Add(new Vector2Int(center.x + offset.y, center.y - offset.x));
+        pointList.Add(new Vector2Int(center.x - offset.y, center.y - offset.x));
 
         return pointList;
     }

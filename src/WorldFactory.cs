@@ -90,8 +90,8 @@ public class WorldFactory : MonoBehaviour
         {
             for (int y = -mapSize; y < mapSize + 1; y++)
             {
-                Vector2Int boardCoords = new Vector2Int(x, y);
-                this.WorldMap.GenerateChunk(boardCoords);
+                Vector2Int chunkCoord = new Vector2Int(x, y);
+                this.WorldMap.GenerateChunk(chunkCoord);
             }
         }
     }

@@ -288,52 +288,52 @@ public class WorldInputControl : MonoBehaviour
     private void MoveCamera()
     {
         var cameraControl = Camera.main.GetComponent<CameraCenter>();
-        var _cfg = GameConfiguration.Instance;
+        var cfg = GameConfiguration.Instance;
 
         // Pan keys are inverted against the margins: panning north moves the party down the
         // screen, so it is blocked when the party is already near the south edge, and likewise for
         // the other directions.
-        if (Input.GetKey(_cfg.CameraNorth) && !_isPlayerPartyNearSouthEdge())
+        if (Input.GetKey(cfg.CameraNorth) && !_isPlayerPartyNearSouthEdge())
         {
             cameraControl.StopMoving();
             // Speed is scaled by frame time so the pan rate is per second, not per frame.
-            var movement = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y + (_cfg.KeyboardPanSpeed * Time.deltaTime), Camera.main.transform.position.z);
+            var movement = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y + (cfg.KeyboardPanSpeed * Time.deltaTime), Camera.main.transform.position.z);
             Camera.main.transform.position = movement;
         }
-        if (Input.GetKey(_cfg.CameraSouth) && !_isPlayerPartyNearNorthEdge())
+        if (Input.GetKey(cfg.CameraSouth) && !_isPlayerPartyNearNorthEdge())
         {
             cameraControl.StopMoving();
-            var movement = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y - (_cfg.KeyboardPanSpeed * Time.deltaTime), Camera.main.transform.position.z);
+            var movement = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y - (cfg.KeyboardPanSpeed * Time.deltaTime), Camera.main.transform.position.z);
             Camera.main.transform.position = movement;
         }
-        if (Input.GetKey(_cfg.CameraWest) && !_isPlayerPartyNearEastEdge())
+        if (Input.GetKey(cfg.CameraWest) && !_isPlayerPartyNearEastEdge())
         {
             cameraControl.StopMoving();
-            var movement = new Vector3(Camera.main.transform.position.x - (_cfg.KeyboardPanSpeed * Time.deltaTime), Camera.main.transform.position.y, Camera.main.transform.position.z);
+            var movement = new Vector3(Camera.main.transform.position.x - (cfg.KeyboardPanSpeed * Time.deltaTime), Camera.main.transform.position.y, Camera.main.transform.position.z);
             Camera.main.transform.position = movement;
         }
-        if (Input.GetKey(_cfg.CameraEast) && !_isPlayerPartyNearWestEdge())
+        if (Input.GetKey(cfg.CameraEast) && !_isPlayerPartyNearWestEdge())
         {
             cameraControl.StopMoving();
-            var movement = new Vector3(Camera.main.transform.position.x + (_cfg.KeyboardPanSpeed * Time.deltaTime), Camera.main.transform.position.y, Camera.main.transform.position.z);
+            var movement = new Vector3(Camera.main.transform.position.x + (cfg.KeyboardPanSpeed * Time.deltaTime), Camera.main.transform.position.y, Camera.main.transform.position.z);
             Camera.main.transform.position = movement;
         }
-        if (Input.GetKey(_cfg.ZoomIn))
+        if (Input.GetKey(cfg.ZoomIn))
         {
             // The limit is checked before the change, so size can overshoot ZoomMin or ZoomMax by
             // one frame's step.
             if (Camera.main.orthographicSize >= ZoomMin)
             {
                 cameraControl.StopMoving();
-                Camera.main.orthographicSize = Camera.main.orthographicSize - (_cfg.KeyboardZoomSpeed * Time.deltaTime);
+                Camera.main.orthographicSize = Camera.main.orthographicSize - (cfg.KeyboardZoomSpeed * Time.deltaTime);
             }
         }
-        if (Input.GetKey(_cfg.ZoomOut))
+        if (Input.GetKey(cfg.ZoomOut))
         {
             if (Camera.main.orthographicSize <= ZoomMax)
             {
                 cameraControl.StopMoving();
-                Camera.main.orthographicSize = Camera.main.orthographicSize + (_cfg.KeyboardZoomSpeed * Time.deltaTime);
+                Camera.main.orthographicSize = Camera.main.orthographicSize + (cfg.KeyboardZoomSpeed * Time.deltaTime);
             }
         }
     }

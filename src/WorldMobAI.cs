@@ -226,7 +226,7 @@ public class WorldMobAI : MonoBehaviour
 
     private Vector2Int _getNextTileOnPath(Vector2Int origin, Vector2Int destination)
     {
-        var nextTarget = -1f;
+        var bestScore = -1f;
         var nextBoardCoords = origin;
 
         var surroundingCoords = GameBoard.CalcSurroundingHexCoords(origin);
@@ -238,7 +238,7 @@ public class WorldMobAI : MonoBehaviour
                 nextBoardCoords = testBoardCoords;
                 // The destination itself is taken even if unwalkable, since that is where the
                 // player stands.
-                nextTarget = 0f;
+                bestScore = 0f;
                 break;
             }
             var testCellData = WorldData.GetCellDataAtBoardCoord(testBoardCoords);
@@ -254,10 +254,10 @@ public class WorldMobAI : MonoBehaviour
             // Score is straight-line distance plus tile move cost; -1 marks that no walkable
             // neighbour has been found yet. With none found, the origin is returned, so the walk
             // stays put and its path is discarded.
-            if ((nextTarget == -1f) || (distanceFromTarget < nextTarget))
+            if ((bestScore == -1f) || (distanceFromTarget < bestScore))
             {
                 // This is now the closest spot.
-                nextTarget = distanceFromTarget;
+                bestScore = distanceFromTarget;
                 nextBoardCoords = testBoardCoords;
             }
         }
