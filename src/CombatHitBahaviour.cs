@@ -57,10 +57,9 @@ public class CombatHitBahaviour : MonoBehaviour
     {
         if (!_isHit) return;
 
-        // Converts the duration to seconds despite the name; 200 ms gives 0.2 s added to the hit
-        // start time.
-        float milliseconds = EffectDurationMs / 1000f;
-        float hitEnds = _hitStartTime + milliseconds;
+        // Converts the duration to seconds; 200 ms gives 0.2 s added to the hit start time.
+        float seconds = EffectDurationMs / 1000f;
+        float hitEnds = _hitStartTime + seconds;
         if (Time.time >= hitEnds)
         {
             _stopEffect();

@@ -306,16 +306,14 @@ public class PaperDollFactory : MonoBehaviour
         _applyItems(Preview.sprite.texture);
         _applyHands(Preview.sprite.texture);
 
-        Color startColor = Color.white;
+        Color lightColor = Color.white;
         float shade = 0.25f;
-        Color endColor = new Color(shade, shade, shade);
-        // The arguments are passed in swapped order. The gradient's start parameter gets the dark
-        // grey and its end parameter gets white, so the shading runs from 0.25 at column 0 up
-        // toward 1.0 at the right edge.
-        _addShading(Preview.sprite.texture, endColor, startColor);
+        Color darkColor = new Color(shade, shade, shade);
+        // The gradient starts at the dark grey and ends at white, so the shading runs from 0.25 at
+        // column 0 up toward 1.0 at the right edge.
+        _addShading(Preview.sprite.texture, darkColor, lightColor);
 
-        // The factor 4 is a scale multiplier, not a percentage. A 32-pixel-wide template becomes
-        // 128 pixels wide.
+        // A scale of 4 makes a 32-pixel-wide template 128 pixels wide.
         Sprite resized = _resize(Preview.sprite.texture, _sourceSprite, 4);
         Destroy(copiedSprite.texture);
         Destroy(copiedSprite);
@@ -434,11 +432,11 @@ public class PaperDollFactory : MonoBehaviour
         }
 
         // A hair index in this list suppresses the beard entirely. Currently that is only hair 0.
-        List<int> disBedAndBeardIndexList = new List<int>()
+        List<int> beardlessHairIndexList = new List<int>()
         {
             0,
         };
-        if(disBedAndBeardIndexList.Contains(HairIndex))
+        if(beardlessHairIndexList.Contains(HairIndex))
         {
             return;
         }
@@ -837,10 +835,10 @@ public class PaperDollFactory : MonoBehaviour
     /// Width and height come from the reference sprite's texture, not from sourceTex. The rect
     /// keeps the reference sprite's origin and uses the new size.
     /// </summary>
-    private Sprite _resize(Texture2D sourceTex, Sprite refSprite, float percent)
+    private Sprite _resize(Texture2D sourceTex, Sprite refSprite, float scale)
     {
-        int newWidth = Mathf.RoundToInt(refSprite.texture.width * percent);
-        int newHeight = Mathf.RoundToInt(refSprite.texture.height * percent);
+        int newWidth = Mathf.RoundToInt(refSprite.texture.width * scale);
+        int newHeight = Mathf.RoundToInt(refSprite.texture.height * scale);
 
         Texture2D newTex = new Texture2D(newWidth, newHeight);
         newTex.filterMode = refSprite.texture.filterMode;
@@ -862,12 +860,12 @@ public class PaperDollFactory : MonoBehaviour
 
         for (int i = 0; i < destination.width; i++)
         {
-            int srcArrayAlpha = Mathf.FloorToInt(i / scaleFactor.x);
+            int srcX = Mathf.FloorToInt(i / scaleFactor.x);
             for (int j = 0; j < destination.height; j++)
             {
-                int srcArrayBeta = Mathf.FloorToInt(j / scaleFactor.y);
+                int srcY = Mathf.FloorToInt(j / scaleFactor.y);
 
-                Color newPixel = source.GetPixel(srcArrayAlpha, srcArrayBeta);
+                Color newPixel = source.GetPixel(srcX, srcY);
                 destination.SetPixel(i, j, newPixel);
             }
         }
@@ -911,9 +909,9 @@ public class PaperDollFactory : MonoBehaviour
     /// Each pass averages from a snapshot (baseImage), so pixels written earlier in the same pass
     /// do not feed later ones. Five passes spread the silhouette about five pixels outward.
     /// </summary>
-    private void _blur(Texture2D canvas, int octave)
+    private void _blur(Texture2D canvas, int passes)
     {
-        if (octave <= 0)
+        if (passes <= 0)
         {
             return;
         }
@@ -933,7 +931,7 @@ public class PaperDollFactory : MonoBehaviour
         Destroy(baseImage);
 
 
-        _blur(canvas, octave - 1);
+        _blur(canvas, passes - 1);
     }
 
     /// <summary>
@@ -969,20 +967,20 @@ public class PaperDollFactory : MonoBehaviour
     /// </summary>
     private Color _getAverageColor(List<Color> setList)
     {
-        Vector4 divisor = Vector4.zero;
+        Vector4 sum = Vector4.zero;
         for (int i = 0; i < setList.Count; i++)
         {
-            divisor.w += setList[i].r;
-            divisor.x += setList[i].g;
-            divisor.y += setList[i].b;
-            divisor.z += setList[i].a;
+            sum.w += setList[i].r;
+            sum.x += setList[i].g;
+            sum.y += setList[i].b;
+            sum.z += setList[i].a;
         }
 
         return new Color(
-            divisor.w / setList.Count,
-            divisor.x / setList.Count,
-            divisor.y / setList.Count,
-            divisor.z / setList.Count
+            sum.w / setList.Count,
+            sum.x / setList.Count,
+            sum.y / setList.Count,
+            sum.z / setList.Count
         );
     }
     #endregion
@@ -1074,16 +1072,16 @@ public class PaperDollFactory : MonoBehaviour
     /// </summary>
     private Color _pickReasonableRandomSkinTone()
     {
-        float rand = UnityEngine.Random.Range(.55f, 1f);
+        float redVal = UnityEngine.Random.Range(.55f, 1f);
 
         float greenVariation = UnityEngine.Random.Range(0.5f, 0.9f);
         float blueVariation = UnityEngine.Random.Range(0.5f, 0.9f);
 
-        float greenVal = rand * greenVariation;
+        float greenVal = redVal * greenVariation;
         float blueVal = greenVal * blueVariation;
 
         return new Color(
-            rand,
+            redVal,
             greenVal,
             blueVal
         );
@@ -1096,15 +1094,15 @@ public class PaperDollFactory : MonoBehaviour
     private Color _pickReasonableRandomHairColor()
     {
         // brown with alternates of ginger and blonde or black
-        float rand = UnityEngine.Random.value;
+        float redVal = UnityEngine.Random.value;
         float greenVariation = UnityEngine.Random.Range(0.5f, 0.9f);
         float blueVariation = UnityEngine.Random.Range(0.0f, 0.25f);
 
-        float greenVal = (rand) * greenVariation;
+        float greenVal = redVal * greenVariation;
         float blueVal = greenVal * blueVariation;
 
         return new Color(
-            rand,
+            redVal,
             greenVal,
             blueVal
         );
@@ -1202,24 +1200,24 @@ public class PaperDollFactory : MonoBehaviour
     /// </summary>
     private List<int> _getGenderedPartList(List<DollPart> sourceList, DollPart.Gender genderAssignment)
     {
-        List<int> maleList = new List<int>();
+        List<int> partIndexList = new List<int>();
 
         for (int i = 0; i < sourceList.Count; i++)
         {
-            DollPart spriteSearch = sourceList[i];
-            if (spriteSearch.GenderAssignment == genderAssignment
-                || spriteSearch.GenderAssignment == DollPart.Gender.None)
+            DollPart part = sourceList[i];
+            if (part.GenderAssignment == genderAssignment
+                || part.GenderAssignment == DollPart.Gender.None)
             {
-                maleList.Add(i);
+                partIndexList.Add(i);
             }
         }
 
-        if (maleList.Count == 0)
+        if (partIndexList.Count == 0)
         {
             Debug.LogError("No " + genderAssignment + " parts found.");
         }
 
-        return maleList;
+        return partIndexList;
     }
     #endregion
 

@@ -113,12 +113,12 @@ public class Squish : MonoBehaviour
     /// </summary>
     private void _doDip()
     {
-        float sizeX = gameObject.GetComponent<SpriteRenderer>().sprite.bounds.size.y;
-        float height = transform.localScale.y / sizeX;
-        UnityEngine.Debug.Log("sizeX = " + sizeX + " height = " + height);
+        float spriteHeight = gameObject.GetComponent<SpriteRenderer>().sprite.bounds.size.y;
+        float height = transform.localScale.y / spriteHeight;
+        UnityEngine.Debug.Log("spriteHeight = " + spriteHeight + " height = " + height);
 
         Vector3 curPos = transform.localPosition;
-        float halfHeight = sizeX * 0.5f;
+        float halfHeight = spriteHeight * 0.5f;
         curPos.y -= halfHeight;
         transform.localPosition = curPos;
 

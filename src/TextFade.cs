@@ -40,23 +40,23 @@ public class TextFade : MonoBehaviour
     /// Maps progress in 0..1 to eased progress in 0..1; InOut and any unknown type fall through to
     /// SmoothStep. For In at 0.5, 1 - cos(PI/4) gives about 0.29.
     /// </summary>
-    public static float Ease(float speed, EaseType type)
+    public static float Ease(float progress, EaseType type)
     {
         if (type == EaseType.None)
         {
-            return speed;
+            return progress;
         }
         else if (type == EaseType.In)
         {
-            float cos = Mathf.Cos(speed * Mathf.PI * 0.5f);
+            float cos = Mathf.Cos(progress * Mathf.PI * 0.5f);
             return Mathf.Lerp(0f, 1f, 1f - cos);
         }
         else if (type == EaseType.Out)
         {
-            float sin = Mathf.Sin(speed * Mathf.PI * 0.5f);
+            float sin = Mathf.Sin(progress * Mathf.PI * 0.5f);
             return Mathf.Lerp(0f, 1f, sin);
         }
-        return Mathf.SmoothStep(0f, 1f, speed);
+        return Mathf.SmoothStep(0f, 1f, progress);
     }
 
     [ContextMenu("Show text")]
