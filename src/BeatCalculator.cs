@@ -18,7 +18,7 @@ public class BeatCalculator : MonoBehaviour
     private float _eighthDuration = 0;
     private float _quarterDuration = 0;
     private float _halfDuration = 0;
-    private float _eigthCount;
+    private float _eighthCount;
     private float _quarterCount;
     private float _halfCount;
 
@@ -144,13 +144,13 @@ public class BeatCalculator : MonoBehaviour
     /// </summary>
     private void _countBeatFractions()
     {
-        _eigthCount += Time.deltaTime;
+        _eighthCount += Time.deltaTime;
         _quarterCount += Time.deltaTime;
         _halfCount += Time.deltaTime;
 
         if (_eightCount >= _eighthDuration)
         {
-            _eigthCount = 0f;
+            _eighthCount = 0f;
             if (OneEighth != null)
             {
                 OneEighth.DoTick();

@@ -62,10 +62,10 @@ public class MatrixSequencer : MonoBehaviour
 
         float secondsBetweenBeats = 60f / BeatClock.BPM;
 
-        NaturalNotes octaveOffset = NaturalNotes.C;
+        NaturalNotes note = NaturalNotes.C;
         for (int i = 0; i < 16; i++)
         {
-            octaveOffset = (NaturalNotes)i;
+            note = (NaturalNotes)i;
             int octave = 0;
 
             VariableFrequencyOscillator oscillator = PitchSource[i];
@@ -74,11 +74,11 @@ public class MatrixSequencer : MonoBehaviour
             // 14-15 notes 0-1 at octave 2.
             if (i >= 14)
             {
-                octaveOffset = (NaturalNotes)(i - 14);
+                note = (NaturalNotes)(i - 14);
                 octave = 2;
             } else if (i >= 7)
             {
-                octaveOffset = (NaturalNotes)(i - 7);
+                note = (NaturalNotes)(i - 7);
                 octave = 1;
             }
 
@@ -89,7 +89,7 @@ public class MatrixSequencer : MonoBehaviour
             {
                 SequencerEement sEl = new SequencerEement
                 {
-                    Note = octaveOffset,
+                    Note = note,
                     Octave = octave,
                     IsOn = false,
                     Source = oscillator
@@ -344,11 +344,11 @@ public class MatrixSequencer : MonoBehaviour
             // Try to avoid dissonant patches
             if (line[i].x - 1 >= 0 && line[i].x + 1 <= 15)
             {
-                int leftX = line[i].x + 1;
-                int rightX = line[i].x - 1;
+                int rightX = line[i].x + 1;
+                int leftX = line[i].x - 1;
                 int y = line[i].y;
-                SequencerEement right = Matrix[leftX][y];
-                SequencerEement left = Matrix[rightX][y];
+                SequencerEement right = Matrix[rightX][y];
+                SequencerEement left = Matrix[leftX][y];
                 if ((right.IsOn || left.IsOn) && value)
                 {
                     continue;

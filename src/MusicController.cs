@@ -340,12 +340,12 @@ public class MusicController : MonoBehaviour
         MatrixSynth.MaxNotesInChord = Random.Range(1, 6);
         // Minimum density is 0.10 to 0.40 and maximum is drawn from the minimum up to 0.60, so the
         // maximum never falls below the minimum.
-        int minDensity = Random.Range(10, 41);
-        float mindensity = minDensity / 100.0f;
-        float maxdensity = Random.Range(minDensity, 61) / 100.0f;
+        int minPercent = Random.Range(10, 41);
+        float minDensity = minPercent / 100.0f;
+        float maxDensity = Random.Range(minPercent, 61) / 100.0f;
 
-        MatrixSynth.MinimumDensity = mindensity;
-        MatrixSynth.MaximumDensity = maxdensity;
+        MatrixSynth.MinimumDensity = minDensity;
+        MatrixSynth.MaximumDensity = maxDensity;
 
         // set randomizers for length and degree of randomness in beats
         BeatRandomizer.Randomizer = Random.Range(0, 11) / 100.0f; // From none to 10 percent

@@ -157,8 +157,8 @@ public class TuringMachine : MonoBehaviour
         int trebleRoot = (int)FrequencyToNote(frequency);
 
         // Add relative offsets
-        int guitatKeyValue = (int)key; // A <= k <= B
-        int increment = guitatKeyValue - (int)NaturalNotes.C;
+        int keyValue = (int)key; // A <= k <= B
+        int increment = keyValue - (int)NaturalNotes.C;
         // Shifts by the key's index from C and wraps past B into the next octave, e.g. A shifted
         // by 2 wraps to C one octave up.
         int sumNote = trebleRoot + increment;
@@ -542,9 +542,9 @@ public class TuringMachine : MonoBehaviour
         // the end (eliminating need for ugly octave correcions)
         bool goUp = Random.value <= Randomizer;
 
-        int noteCount = NoteList.Count - 1;
+        int lastIndex = NoteList.Count - 1;
 
-        NaturalNotes lastNote = NoteList[noteCount];
+        NaturalNotes lastNote = NoteList[lastIndex];
         // When the note matches the last note, it is always stepped, so equal neighbors do not
         // repeat at the seam.
         if(lastNote == note)

@@ -113,19 +113,19 @@ public class VariableFrequencyOscillator : MonoBehaviour
     [ContextMenu("Strike Note")]
     public void StrikeNote()
     {
-        float beatsPerSecond;
+        float secondsPerBeat;
         if (TriggerControl != null)
         {
             // 60 / BPM is one beat in seconds: 120 BPM gives 0.5 s. ManualTriggerBPS is used the
             // same way.
-            beatsPerSecond = 60.0f / TriggerControl.BPM;
+            secondsPerBeat = 60.0f / TriggerControl.BPM;
         }
         else
         {
-            beatsPerSecond = ManualTriggerBPS;
+            secondsPerBeat = ManualTriggerBPS;
         }
         // Note length is beat length × TriggerNoteValue; 0.5 s × 0.5 plays for 0.25 s.
-        _noteTimeRemaining = beatsPerSecond * TriggerNoteValue;
+        _noteTimeRemaining = secondsPerBeat * TriggerNoteValue;
 
         StartTone();
     }
