@@ -154,7 +154,7 @@ public class MusicController : MonoBehaviour
         MelodyRandomizer.MeasureLength = 4;
 
         // Sets the melody to 0 dB at once instead of fading it in.
-        _unmuteComponent(MELODY_VOL, 0.0f, out _targetMelodyVol);
+        _unmuteComponent(MELODY_VOL, MELODY_MAX, out _targetMelodyVol);
     }
 
     public void StartSilence()
@@ -295,7 +295,7 @@ public class MusicController : MonoBehaviour
         BeatRandomizer.PreLoadBits();
 
         // start back up
-        _unmuteComponent(DRUM_VOL, 0.0f, out _targetDrumVol);
+        _unmuteComponent(DRUM_VOL, DRUM_MAX, out _targetDrumVol);
     }
 
     private void _intermissionProgression()
