@@ -18,11 +18,11 @@ public class MusicModuleDelay : MonoBehaviour
     public List<GameObject> ObjectsToDelayList;
 
     // Runtime State
-    private int _numBeatsWaited = 0;
     /// <summary>
     /// _numBeatsWaited counts every tick, even when not waiting, so call ResetDelay before
     /// StartWait for a clean count.
     /// </summary>
+    private int _numBeatsWaited = 0;
     private bool _isWaiting = false;
     private bool _isRunning = false;
     private bool _isStopped = false;

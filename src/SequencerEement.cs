@@ -5,13 +5,13 @@ using UnityEngine;
     {
         // Sequencer Parameters
         public NaturalNotes Note;
-        /// <summary>
-        /// A plain class with no base type, so Start and Update are never called by Unity.
-        /// </summary>
         public int Octave;
         public VariableFrequencyOscillator Source;
         public bool IsOn;
 
+        /// <summary>
+        /// A plain class with no base type, so Start and Update are never called by Unity.
+        /// </summary>
         // Start is called before the first frame update
         void Start()
         {
