@@ -170,10 +170,9 @@ public class CombatInputControl : MonoBehaviour
         // The upper bound is exclusive, so this rolls 1 to 20.
         int conditionCheck = UnityEngine.Random.Range(1, 21);
 
-        var stats = _currentPlayerCharacter.GetComponent<CombatStats>();
         Inventory equip = _currentPlayerCharacter.GetComponent<Inventory>();
 
-        int totalChance = stats.WakeChance + equip.WakeChance;
+        int totalChance = pcStats.WakeChance + equip.WakeChance;
 
         // A natural 20 always wakes. Example: roll 9 with total WakeChance 6 gives 15, meeting the
         // default DC of 15.

@@ -39,8 +39,7 @@ public class GameBoard {
                         continue;
                     }
                     else {
-                        Vector2Int temp = new Vector2Int(origin.x + col, origin.y + row);
-                        Results.Add(temp);
+                        Results.Add(new Vector2Int(origin.x + col, origin.y + row));
                     }
                 }
             }

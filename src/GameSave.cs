@@ -403,14 +403,10 @@ public class GameSave : MonoBehaviour
     {
         _worldSaveData.EncounterList = new List<EncounterSaveData>();
 
-        int encountersFound = 0;
-
         foreach (Transform mob in WorldMobList)
         {
             if (WorldMobMover.IsEncounterMob(mob))
             {
-                encountersFound++;
-
                 EncounterSaveData encSave = new EncounterSaveData();
 
                 WorldMobMover mover = mob.GetComponent<WorldMobMover>();

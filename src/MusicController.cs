@@ -555,7 +555,7 @@ public class MusicController : MonoBehaviour
     private void _randomSongProgression()
     {
         // Measures elapsed, e.g. 20 beats over an 8-beat measure gives 2.5.
-        float measureProgression = (float)BeatCount / (float)BeatRandomizer.MeasureLength;
+        float measureProgression = (float)BeatCount / BeatRandomizer.MeasureLength;
 
         // The song should last some measure progression so that the last
         // layers of components may ring before the silence period (so there

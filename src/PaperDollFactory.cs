@@ -1117,8 +1117,8 @@ public class PaperDollFactory : MonoBehaviour
 
         // The int overload of Random.Range excludes its upper bound, so the picked position is
         // always a valid index into the gendered list.
-        EyeIndex = maleEyeList[Mathf.RoundToInt(UnityEngine.Random.Range(0, maleEyeList.Count))];
-        HeadIndex = maleHeadList[Mathf.RoundToInt(UnityEngine.Random.Range(0, maleHeadList.Count))];
+        EyeIndex = maleEyeList[UnityEngine.Random.Range(0, maleEyeList.Count)];
+        HeadIndex = maleHeadList[UnityEngine.Random.Range(0, maleHeadList.Count)];
         // The float overload includes both ends, so rounding can give maxValue + 1. _applyHair
         // folds that back to 0.
         HairIndex = Mathf.RoundToInt(UnityEngine.Random.Range(HairSlider.minValue, HairSlider.maxValue + 1));
@@ -1149,8 +1149,8 @@ public class PaperDollFactory : MonoBehaviour
         List<int> femaleEyeList = _getFemaleEyeIndexList();
         List<int> femaleHeadList = _getFemaleFaceIndexList();
 
-        EyeIndex = femaleEyeList[Mathf.FloorToInt(UnityEngine.Random.Range(0, femaleEyeList.Count))];
-        HeadIndex = femaleHeadList[Mathf.FloorToInt(UnityEngine.Random.Range(0, femaleHeadList.Count))];
+        EyeIndex = femaleEyeList[UnityEngine.Random.Range(0, femaleEyeList.Count)];
+        HeadIndex = femaleHeadList[UnityEngine.Random.Range(0, femaleHeadList.Count)];
         HairIndex = Mathf.RoundToInt(UnityEngine.Random.Range(HairSlider.minValue, HairSlider.maxValue + 1));
         // Female rolls always take the lowest beard value and the highest body type.
         BeardIndex = Mathf.RoundToInt(BeardSlider.minValue);

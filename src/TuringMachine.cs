@@ -532,7 +532,6 @@ public class TuringMachine : MonoBehaviour
     private void _nextFrequency()
     {
         // Remove first beat
-        float frequency = FrequencyList[0];
         NaturalNotes note = NoteList[0];
 
         FrequencyList.RemoveAt(0);

@@ -239,7 +239,7 @@ public class WorldMobMover : MonoBehaviour
         var config = GameConfiguration.Instance;
         // Progress is based on elapsed time, so speed is in world units per second; Lerp clamps at
         // 1, so it lands exactly on the destination and stops.
-        float distCovered = ((Time.time - _startTime) * (config.MobMoveSpeed * 1f));
+        float distCovered = ((Time.time - _startTime) * config.MobMoveSpeed);
         float percentCovered = distCovered / _travelDistance;
         transform.position = Vector3.Lerp(_startMarker, _destination, percentCovered);
         if (transform.position == _destination)

@@ -305,7 +305,7 @@ public class WorldPlayerMover : MonoBehaviour
         GameConfiguration myConfig = GameConfiguration.Instance;
 
         float distCovered = ((Time.time - _startTime) * (myConfig.MobMoveSpeed));
-        float fractionOfJourney = (distCovered * 1.0f) / _travelDistance;
+        float fractionOfJourney = distCovered / _travelDistance;
 
         transform.position = Vector3.Lerp(
             _startMarker,
@@ -342,7 +342,7 @@ public class WorldPlayerMover : MonoBehaviour
 
         // Nudges run at half the normal move speed.
         float distCovered = ((Time.time - _startTime) * (myConfig.MobMoveSpeed / 2.0f));
-        float fractionOfJourney = (distCovered * 1.0f) / _travelDistance;
+        float fractionOfJourney = distCovered / _travelDistance;
 
         transform.position = Vector3.Lerp(
             _startMarker,
