@@ -57,9 +57,9 @@ public class CombatInputControl : MonoBehaviour
         if (Input.GetKeyDown(hotkeys.Stats))
         {
             StatPanel.gameObject.SetActive(true);
-            var parent = _currentPlayerCharacter.transform;
-            CombatStats characterStats = parent.GetComponent<CombatStats>();
-            Inventory characterGear = parent.GetComponent<Inventory>();
+            var character = _currentPlayerCharacter.transform;
+            CombatStats characterStats = character.GetComponent<CombatStats>();
+            Inventory characterGear = character.GetComponent<Inventory>();
             StatPanel.StatSource = characterStats;
             StatPanel.Equipment = characterGear;
             StatPanel.DrawStats();
@@ -142,8 +142,8 @@ public class CombatInputControl : MonoBehaviour
         if (Input.GetKeyDown(hotkeys.Inventory))
         {
             InventoryMenu.gameObject.SetActive(true);
-            Transform parent = _currentPlayerCharacter.transform;
-            InventoryMenu.SetUpInventoryMenu(parent, gameObject, _currentPlayerCharacter);
+            Transform character = _currentPlayerCharacter.transform;
+            InventoryMenu.SetUpInventoryMenu(character, gameObject, _currentPlayerCharacter);
             enabled = false;
         }
 

@@ -43,12 +43,12 @@ public class CombatMobAI : MonoBehaviour
         // toward and attacked.
         if (_isPlayerInAdjacentSpace())
         {
-            Transform defenderParent = _getClosestPlayer();
-            CombatStats defenderStats = defenderParent.GetComponent<CombatStats>();
-            Inventory defenderGear = defenderParent.GetComponent<Inventory>();
+            Transform defender = _getClosestPlayer();
+            CombatStats defenderStats = defender.GetComponent<CombatStats>();
+            Inventory defenderGear = defender.GetComponent<Inventory>();
             var mobParent = transform.parent;
             
-            Vector2Int targetLocation = _getPlayerLocation(defenderParent);
+            Vector2Int targetLocation = _getPlayerLocation(defender);
             CombatMoveEngine.Nudge(targetLocation);
 
             CombatAttack resolver = new ()

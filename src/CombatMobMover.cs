@@ -356,8 +356,8 @@ public class CombatMobMover : MonoBehaviour
         if (IsTargetSpaceOccupiedByPc(target, parent))
         {
             CombatStats provokedPlayer = CombatPlayerMover.GetStatsForMobAtLocation(target, parent);
-            var script = provokedPlayer.gameObject.GetComponent<CombatPlayerMover>();
-            if (script == null)
+            var playerMover = provokedPlayer.gameObject.GetComponent<CombatPlayerMover>();
+            if (playerMover == null)
             {
                 return true;
             }

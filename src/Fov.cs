@@ -74,14 +74,14 @@ public class Fov : MonoBehaviour {
     }
     
     private Tile GenerateCoverTile(float visibility) {
-        Tile bpTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        Tile coverTile = ScriptableObject.CreateInstance("Tile") as Tile;
         
-        bpTile.sprite = HexBp.sprite;
-        bpTile.transform = HexBp.transform;
-        bpTile.flags = HexBp.flags;
+        coverTile.sprite = HexBp.sprite;
+        coverTile.transform = HexBp.transform;
+        coverTile.flags = HexBp.flags;
         // Black tint, with alpha taken from visibility.
-        bpTile.color = new Color(0, 0, 0, visibility);
+        coverTile.color = new Color(0, 0, 0, visibility);
 
-        return bpTile;
+        return coverTile;
     }
 }

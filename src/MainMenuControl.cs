@@ -79,12 +79,12 @@ public class MainMenuControl : MonoBehaviour
         WorldData.GenerateNewWorldMap();
         WorldData.DrawWorldMap();
 
-        GameObject partyLeaderObj = PlayerFactory.CreateFirstPlayerParty();
+        GameObject partyObj = PlayerFactory.CreateFirstPlayerParty();
 
-        Vector3 partyLocation = partyLeaderObj.transform.position;
+        Vector3 partyLocation = partyObj.transform.position;
         partyLocation.z = -10;
         Camera.main.transform.position = partyLocation;
-        Camera.main.GetComponent<CameraCenter>().JumpToObject(partyLeaderObj.transform);
+        Camera.main.GetComponent<CameraCenter>().JumpToObject(partyObj.transform);
 
         MusicCtl.StartFirstSong();
 

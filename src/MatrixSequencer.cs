@@ -512,11 +512,11 @@ public class MatrixSequencer : MonoBehaviour
         // draw matrix
         MatrixVisualizer = "";
 
-        foreach (List<SequencerEement> chord in Matrix)
+        foreach (List<SequencerEement> row in Matrix)
         {
             int yOffset = 0;
 
-            foreach (SequencerEement note in chord)
+            foreach (SequencerEement note in row)
             {
                 // The column played last is marked with circles. The rows are reversed below so
                 // the top one prints first.

@@ -18,9 +18,9 @@ public class MobListControl : MonoBehaviour
     {
         foreach (Transform mob in this.transform)
         {
-            PlayerPartyControl isPlayer = mob.GetComponent<PlayerPartyControl>();
+            PlayerPartyControl partyControl = mob.GetComponent<PlayerPartyControl>();
 
-            if (isPlayer != null)
+            if (partyControl != null)
             {
                 return mob;
             }

@@ -707,8 +707,8 @@ public class MusicController : MonoBehaviour
         if(isOverVolume || isUnderVolume)
         {
             // gentle glide
-            float gapThreshold = FadeSpeed * Time.deltaTime;
-            float nextVol = Mathf.Lerp(curVol, targetVolume, gapThreshold);
+            float fadeFraction = FadeSpeed * Time.deltaTime;
+            float nextVol = Mathf.Lerp(curVol, targetVolume, fadeFraction);
 
             CentralMixer.SetFloat(volumeName, nextVol);
         }

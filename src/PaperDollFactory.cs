@@ -571,11 +571,11 @@ public class PaperDollFactory : MonoBehaviour
         }
         if (OffHandIndex != -1)
         {
-            Texture2D applyParts2 = Object.Instantiate(OffHandList[OffHandIndex].texture);
-            _changeAllColors(applyParts2);
+            Texture2D applyParts = Object.Instantiate(OffHandList[OffHandIndex].texture);
+            _changeAllColors(applyParts);
 
-            _applyTexture(destination, applyParts2);
-            Destroy(applyParts2);
+            _applyTexture(destination, applyParts);
+            Destroy(applyParts);
         }
     }
     /// <summary>
@@ -735,17 +735,17 @@ public class PaperDollFactory : MonoBehaviour
 
         Texture2D source = Object.Instantiate(Preview.sprite.texture);
 
-        Color gradientFloat = new Color(
+        Color gradientSpan = new Color(
             Mathf.Abs(startColor.r - endColor.r),
             Mathf.Abs(startColor.g - endColor.g),
             Mathf.Abs(startColor.b - endColor.b),
             Mathf.Abs(startColor.a - endColor.a)
         );
         Color gradientStep = new Color(
-            gradientFloat.r / source.width,
-            gradientFloat.g / source.width,
-            gradientFloat.b / source.width,
-            gradientFloat.a / source.width
+            gradientSpan.r / source.width,
+            gradientSpan.g / source.width,
+            gradientSpan.b / source.width,
+            gradientSpan.a / source.width
         );
 
         for (int i = 0; i < source.width; i++)

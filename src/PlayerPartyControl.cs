@@ -180,16 +180,16 @@ public class PlayerPartyControl : MonoBehaviour
     private Vector2Int _getRandomMapLocation(out bool isOk)
     {
 
-        // origin.x holds BattlefieldHeight and origin.y holds BattlefieldWidth.
-        Vector2Int origin = new Vector2Int(BattlefieldData.BattlefieldHeight, BattlefieldData.BattlefieldWidth);
+        // battlefieldSize.x holds BattlefieldHeight and battlefieldSize.y holds BattlefieldWidth.
+        Vector2Int battlefieldSize = new Vector2Int(BattlefieldData.BattlefieldHeight, BattlefieldData.BattlefieldWidth);
         GameConfiguration settings = GameConfiguration.Instance;
         int yMin = 1;
-        int yMax = origin.y - 1;
-        int spawnZoneWidth = (int)(origin.x / 3f);
+        int yMax = battlefieldSize.y - 1;
+        int spawnZoneWidth = (int)(battlefieldSize.x / 3f);
         int xMin = 1;
-        // Spawns in x from 1 to a third of origin.x, and y from 1 to origin.y - 1. For origin.x =
-        // 12 that gives x 1..4. After MaxMobMoveAttempts occupied picks, isOk is false and zero is
-        // returned.
+        // Spawns in x from 1 to a third of battlefieldSize.x, and y from 1 to battlefieldSize.y - 1.
+        // For battlefieldSize.x = 12 that gives x 1..4. After MaxMobMoveAttempts occupied picks,
+        // isOk is false and zero is returned.
         for (int i = 0; i < settings.MaxMobMoveAttempts; i++)
         {
             int randomX = Random.Range(xMin, spawnZoneWidth + 1);            

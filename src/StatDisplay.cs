@@ -35,7 +35,7 @@ public class StatDisplay : MonoBehaviour
         string hp = CombatAttack.GenHpStat(stats, inv);
         string ac = CombatAttack.GenAcStat(stats, inv);
         int initMod = stats.Initiative + inv.Initiative;
-        int meleeBaseMod = stats.Melee + inv.Melee;
+        int meleeMod = stats.Melee + inv.Melee;
         int flatHpMod = stats.HitPointMod + inv.HitPointMod;
         // A main-hand item supplies the damage dice. Without one, the character's best damage
         // aspect does.
@@ -58,7 +58,7 @@ public class StatDisplay : MonoBehaviour
         statblock += $"<color={color}>Hit Die:</color> D{stats.HdSize}" + (flatHpMod < 0 ? "" : "+") + $"{flatHpMod}\n";
         statblock += $"{ac}\n";
         statblock += $"<color={color}>Initiative Modifier:</color> {initMod}\n";
-        statblock += $"<color={color}>Melee Modifier:</color> {meleeBaseMod}\n";
+        statblock += $"<color={color}>Melee Modifier:</color> {meleeMod}\n";
         statblock += $"<color={color}>Damage:</color> {damageRoll}\n";
         statblock += CombatAttack.GetConditionList(stats);
 

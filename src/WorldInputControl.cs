@@ -54,9 +54,9 @@ public class WorldInputControl : MonoBehaviour
         return (num % 2) == 0;
     }
 
-    public void SetPlayerParty(GameObject playerCharacter)
+    public void SetPlayerParty(GameObject playerParty)
     {
-        _playerParty = playerCharacter;
+        _playerParty = playerParty;
         // A new or loaded party starts with the initiative count reset, so no turn is taken yet.
         _lastTurnNumber = -1;
     }

@@ -48,9 +48,9 @@ public class WorldMobAI : MonoBehaviour
         // Attack the player if nearby
         if (_isPlayerInAdjacentSpace())
         {
-            var pcEncounter             = _getPlayer();
-            var pcData                  = pcEncounter.GetComponent<PlayerPartyControl>();
-            var originalPcBiome         = WorldData.GetBiomeTypeAtMob(pcEncounter);
+            var pcTransform             = _getPlayer();
+            var pcData                  = pcTransform.GetComponent<PlayerPartyControl>();
+            var originalPcBiome         = WorldData.GetBiomeTypeAtMob(pcTransform);
             var originalEncounterBiome  = WorldData.GetBiomeTypeAtMob(transform);
             MessageHistory.Instance.Record(LogLevel.Combat, gameObject.name + " attacks!");
             // Combat starts without ending the turn; the mode switch takes over.

@@ -240,8 +240,8 @@ public class WorldMobMover : MonoBehaviour
         // Progress is based on elapsed time, so speed is in world units per second; Lerp clamps at
         // 1, so it lands exactly on the destination and stops.
         float distCovered = ((Time.time - _startTime) * config.MobMoveSpeed);
-        float percentCovered = distCovered / _travelDistance;
-        transform.position = Vector3.Lerp(_startMarker, _destination, percentCovered);
+        float fractionCovered = distCovered / _travelDistance;
+        transform.position = Vector3.Lerp(_startMarker, _destination, fractionCovered);
         if (transform.position == _destination)
         {
             _isMoving = false;

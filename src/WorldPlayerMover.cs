@@ -278,9 +278,9 @@ public class WorldPlayerMover : MonoBehaviour
             {
                 myLog.Record(LogLevel.Combat, "Player attacks!");
                 MobPartyFactory mpf = child.GetComponent<MobPartyFactory>();
-                BiomeType playerSpot = WorldData.GetBiomeTypeAtMob(transform);
-                BiomeType mobSpot = WorldData.GetBiomeTypeAtMob(child);
-                Mode.SwitchToCombatMode(PartyCtl, mpf, playerSpot, mobSpot, this.gameObject);
+                BiomeType playerBiome = WorldData.GetBiomeTypeAtMob(transform);
+                BiomeType mobBiome = WorldData.GetBiomeTypeAtMob(child);
+                Mode.SwitchToCombatMode(PartyCtl, mpf, playerBiome, mobBiome, this.gameObject);
                 return true;
             }
         }
